@@ -1,0 +1,1 @@
+<%@ Application Inherits="BugBye.TGlobal" Language="C#" %>
