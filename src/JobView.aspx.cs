@@ -227,6 +227,7 @@ namespace BugBye
 			this.btViewRequest.Click += new System.EventHandler(this.btViewRequest_Click);
 			this.btPrint.Click += new System.EventHandler(this.btPrint_Click);
 			this.btBack.Click += new System.EventHandler(this.btBack_Click);
+			this.btCommentAdd.Click += new System.EventHandler(this.btCommentAdd_Click);
 			this.cmSelect.Connection = this.dbConn;
 			this.Load += new System.EventHandler(this.Page_Load);
 
