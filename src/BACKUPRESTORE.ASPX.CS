@@ -30,6 +30,7 @@ namespace BugBye
 			{
 				loadFileList();
 			}
+			loadTableList();
 		}
 
 		protected override void OnInit(EventArgs e)
@@ -140,7 +141,7 @@ namespace BugBye
 					daData.DeleteCommand.Transaction = dbTrans;
 					daData.InsertCommand.Transaction = dbTrans;
 
-					for (itTable=dsData.Tables.Count-1; itTable>0; itTable--)
+					for (itTable=dsData.Tables.Count-1; itTable>=0; itTable--)
 					{
 						daData.DeleteCommand.CommandText = "DELETE FROM " + dsData.Tables[itTable].TableName;
 						daData.DeleteCommand.ExecuteNonQuery();
@@ -202,7 +203,7 @@ namespace BugBye
 			HtmlTableRow daRow;
 			HtmlTableCell daCell;
 
-			Array daFileList = Directory.GetFiles(stFolderName, "Backup*.XML");
+			Array daFileList = Directory.GetFiles(stFolderName, "Backup*.xml");
 			for (it=0; it<daFileList.Length; it++) 
 			{
 				stFileName = daFileList.GetValue(it).ToString();
@@ -234,7 +235,10 @@ namespace BugBye
 				
 				tbBackup.Rows.Insert(tbBackup.Rows.Count-1, daRow);
 			}
+		}
 
+		private void loadTableList()
+		{
 			FListaTabelle.Add("BB_APP");
 			FListaTabelle.Add("BB_REQUESTSTATUS");
 			FListaTabelle.Add("BB_STATUS");

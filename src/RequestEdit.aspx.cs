@@ -85,6 +85,7 @@ namespace BugBye
 			this.btSubmit.Click += new System.EventHandler(this.btSubmit_Click);
 			this.btAccept.Click += new System.EventHandler(this.btAccept_Click);
 			this.btReject.Click += new System.EventHandler(this.btReject_Click);
+			this.btDelete.Click += new System.EventHandler(this.btDelete_Click);
 			this.btBack.Click += new System.EventHandler(this.btBack_Click);
 			// 
 			// cmDataSelect
@@ -257,6 +258,39 @@ namespace BugBye
 					daData.InsertCommand.ExecuteNonQuery();
 
 					daData.UpdateCommand.CommandText = "UPDATE bb_request SET progrid = " + holdProgrid + " WHERE requestid = " + ViewState["REQUESTID"].ToString();
+					daData.UpdateCommand.ExecuteNonQuery();
+
+					dbTR.Commit();
+					Server.Transfer("RequestsList.aspx");
+				} 
+				catch
+				{
+					dbTR.Rollback();
+					throw;
+				}
+			}
+			finally 
+			{
+				dbConn.Close();
+			}
+		}
+
+		private void btDelete_Click(object sender, System.EventArgs e)
+		{
+			TGeneral.dbOpenConnection(ref dbConn);
+
+			try 
+			{
+				System.Data.OleDb.OleDbTransaction dbTR = dbConn.BeginTransaction();
+				try
+				{
+					daData.UpdateCommand.Transaction = dbTR;
+
+					daData.UpdateCommand.Parameters.Clear();
+					daData.UpdateCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("@requestid", int.Parse(ViewState["REQUESTID"].ToString())));
+					daData.UpdateCommand.CommandText = "DELETE FROM bb_requesthistory WHERE requestid = ?";
+					daData.UpdateCommand.ExecuteNonQuery();
+					daData.UpdateCommand.CommandText = "DELETE FROM bb_request WHERE requestid = ?";
 					daData.UpdateCommand.ExecuteNonQuery();
 
 					dbTR.Commit();

@@ -101,9 +101,8 @@ namespace BugBye
 						 int.Parse(tbData.Rows[idX]["SUSPENDED"].ToString()) + 
 						 int.Parse(tbData.Rows[idX]["CLOSED"].ToString());
 				dbAngle = 0;
-				// Only the first three slices are filled; the remaining area of the circle is left
-				// white, and the legend still lists all four colours.
-				for(idY = 1; idY < 4; idY++)
+				// One slice per status, columns 1 to 4, in the colours the legend lists.
+				for(idY = 1; idY <= 4; idY++)
 				{
 					brShapevar = (SolidBrush)arBrushes[idY-1];					
 					image.FillPie(brShapevar, 
