@@ -55,7 +55,7 @@ start() {
 	install
 	build
 	stop >/dev/null 2>&1
-	mkdir -p "$RUN/mail" "$RUN/nginx"
+	mkdir -p "$RUN/mail/tmp" "$RUN/mail/new" "$RUN/mail/cur" "$RUN/nginx"
 	start_db "$fresh"
 	(setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:$SMTP_PORT -c aiosmtpd.handlers.Mailbox "$RUN/mail" >"$RUN/smtp.log" 2>&1 & echo $! >"$RUN/smtp.pid")
 	(MONO_IOMAP=all setsid fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:$FCGI_PORT >"$RUN/fastcgi.log" 2>&1 & echo $! >"$RUN/fastcgi.pid")

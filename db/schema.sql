@@ -7,8 +7,8 @@ CREATE TABLE bb_user (userid VARCHAR(20) PRIMARY KEY, pwd VARCHAR(100), name VAR
 CREATE TABLE bb_log (logid INT PRIMARY KEY, userid VARCHAR(20), logdate VARCHAR(14));
 CREATE TABLE bb_project (projectid INT PRIMARY KEY, name VARCHAR(100), description TEXT, creationdate VARCHAR(8), insertuserid VARCHAR(20));
 CREATE TABLE bb_userright (rightid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
-CREATE TABLE bb_userproject (projectid INT, userid VARCHAR(20), rightid VARCHAR(10), PRIMARY KEY (projectid, userid));
-CREATE TABLE bb_area (projectid INT, areaid INT, name VARCHAR(100), PRIMARY KEY (projectid, areaid));
+CREATE TABLE bb_userproject (projectid INT, userid VARCHAR(20), rightid VARCHAR(10));
+CREATE TABLE bb_area (projectid INT, areaid INT, name VARCHAR(100));
 CREATE TABLE bb_status (statusid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_priority (priorityid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_jobtype (jobtypeid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
@@ -17,18 +17,18 @@ CREATE TABLE bb_job (jobid INT PRIMARY KEY, title VARCHAR(200), description TEXT
   insertdate VARCHAR(14), owneruserid VARCHAR(20), ownernote TEXT, assigneduserid VARCHAR(20), expirydate VARCHAR(14),
   assignmentdate VARCHAR(14), closedate VARCHAR(14), closenote TEXT, requestid INT NULL);
 CREATE TABLE bb_jobhistory (jobid INT, historyid INT, owneruserid VARCHAR(20), assigneduserid VARCHAR(20),
-  statusid VARCHAR(10), priorityid VARCHAR(10), assignmentdate VARCHAR(14), changedate VARCHAR(14), PRIMARY KEY (jobid, historyid));
-CREATE TABLE bb_jobcomment (jobid INT, commentid INT, userid VARCHAR(20), insertdate VARCHAR(14), note TEXT, PRIMARY KEY (jobid, commentid));
+  statusid VARCHAR(10), priorityid VARCHAR(10), assignmentdate VARCHAR(14), changedate VARCHAR(14));
+CREATE TABLE bb_jobcomment (jobid INT, commentid INT, userid VARCHAR(20), insertdate VARCHAR(14), note TEXT);
 CREATE TABLE bb_requeststatus (requeststatusid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_request (requestid INT PRIMARY KEY, title VARCHAR(200), description TEXT, insertuserid VARCHAR(20),
   projectid INT, areaid INT, jobtypeid VARCHAR(10), progrid INT);
 CREATE TABLE bb_requesthistory (requestid INT, progrid INT, notes TEXT, insertuserid VARCHAR(20), insertdate VARCHAR(14),
-  requeststatusid VARCHAR(10), PRIMARY KEY (requestid, progrid));
+  requeststatusid VARCHAR(10));
 CREATE TABLE bb_todostatus (todostatusid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_todo (todoid INT PRIMARY KEY, title VARCHAR(200), description TEXT, userid VARCHAR(20), projectid INT,
   areaid INT, todostatusid VARCHAR(10), creationdate VARCHAR(8), closedate VARCHAR(8));
 CREATE TABLE bb_error (errorid INT PRIMARY KEY, errordate VARCHAR(14), userid VARCHAR(20), page VARCHAR(255), message TEXT);
-CREATE TABLE bb_errorvalues (errorid INT, valueid INT, name VARCHAR(255), value MEDIUMTEXT, PRIMARY KEY (errorid, valueid));
+CREATE TABLE bb_errorvalues (errorid INT, valueid INT, name VARCHAR(255), value MEDIUMTEXT);
 
 INSERT INTO bb_app VALUES ('1', '<All>', '', 0);
 INSERT INTO bb_status VALUES ('1', 'Opened'), ('2', 'Assigned'), ('3', 'Suspended'), ('4', 'Closed');
