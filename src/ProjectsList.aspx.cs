@@ -184,7 +184,8 @@ namespace BugBye
 			listToPdf.AddCol("CREATION DATE","CREATIONDATE",60,0.5,true);
 			
 			daData.SelectCommand.CommandText = getSqlQuery("S","","S");
-			daData.Fill(this.dsData,"PROJECTSLIST");	
+			TGeneral.dbOpenConnection(ref this.dbConn);
+			try { daData.Fill(this.dsData,"PROJECTSLIST"); } finally { dbConn.Close(); }
 			try
 			{ 
 				listToPdf.CreateGrid(this.dsData.Tables["PROJECTSLIST"]);

@@ -167,7 +167,7 @@ public static class Db
 
 public static class Mail
 {
-	public static readonly string Dir = Environment.GetEnvironmentVariable("MAIL_DIR") ?? "run/mail";
+	public static readonly string Dir = Environment.GetEnvironmentVariable("MAIL_DIR") ?? Path.Combine(AppContext.BaseDirectory, "../../../../run/mail");
 
 	/// <summary>The messages the SMTP sink received for the address.</summary>
 	public static List<string> To(string AAddress)
