@@ -1,0 +1,105 @@
+using Xunit;
+
+public class RequestsTests
+{
+	private static WebPage List(Browser ABrowser, string ALevel)
+	{
+		WebPage vPage = ABrowser.Get("RequestsList.aspx");
+		if (ALevel == "0") vPage = ABrowser.Post(vPage, new() { ["cbLevel"] = "0" }, "cbLevel|");
+		return ABrowser.Post(vPage, new(), "btSearch");
+	}
+
+	private static int Submit(Browser ABrowser, string ATitle)
+	{
+		WebPage vCreate = ABrowser.Post(ABrowser.Get("RequestsList.aspx"), new(), "btCreate");
+		WebPage vPage = ABrowser.Post(vCreate, new() { ["edTitle"] = ATitle, ["edDescription"] = "Please" }, "btSubmit");
+		Assert.Contains("<title>Requests</title>", vPage.Html);
+		return Convert.ToInt32(Db.Scalar("SELECT requestid FROM bb_request WHERE title = ?", ATitle));
+	}
+
+	private static string Status(int ARequestID)
+	{
+		return (string)Db.Scalar("SELECT h.requeststatusid FROM bb_request r, bb_requesthistory h WHERE r.requestid = ? AND h.requestid = r.requestid AND h.progrid = r.progrid", ARequestID);
+	}
+
+	[Fact]
+	public void SubmitAcceptMakesAJob()
+	{
+		string vManager = Db.User("RMGR"), vRequester = Db.User("RREQ");
+		Db.Project("Request project", vManager, "0", vRequester, "3");
+		string vTitle = "Accepted " + vRequester;
+		int vRequest = Submit(Browser.LogIn(vRequester, "pw"), vTitle);
+		Assert.Equal("1", Status(vRequest));
+
+		Browser vBrowser = Browser.LogIn(vManager, "pw");
+		WebPage vList = List(vBrowser, "0");
+		WebPage vEdit = vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit"));
+		Assert.Contains("id=\"btAccept\"", vEdit.Html);
+		Assert.DoesNotContain("id=\"btSubmit\"", vEdit.Html);
+		Assert.DoesNotContain("id=\"btDelete\"", vEdit.Html);
+		Assert.Contains("alert('The reason is required", vBrowser.Post(vEdit, new() { ["edReason"] = "" }, "btAccept").Html);
+
+		vBrowser.Post(vEdit, new() { ["edReason"] = "Good idea" }, "btAccept");
+		Assert.Equal("2", Status(vRequest));
+		Assert.Equal(vRequest, Convert.ToInt32(Db.Scalar("SELECT requestid FROM bb_job WHERE title = ?", vTitle)));
+		Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_jobhistory h, bb_job j WHERE h.jobid = j.jobid AND j.requestid = ?", vRequest)));
+
+		int vJob = Convert.ToInt32(Db.Scalar("SELECT jobid FROM bb_job WHERE requestid = ?", vRequest));
+		WebPage vJobs = vBrowser.Post(vBrowser.Get("JobsList.aspx"), new() { ["edTitle"] = vTitle }, "btSearch");
+		WebPage vJobView = vBrowser.Post(vJobs, new(), Browser.Link(vJobs, vJob.ToString(), "View"));
+		WebPage vRequestView = vBrowser.Post(vJobView, new(), "btViewRequest");
+		Assert.Contains("Good idea", vRequestView.Html);
+		Assert.Contains("Job Properties - ID # " + vJob, vBrowser.Post(vRequestView, new(), "btBack").Html);
+	}
+
+	[Fact]
+	public void RejectResubmitAndDelete()
+	{
+		string vManager = Db.User("RJM"), vRequester = Db.User("RJR");
+		Db.Project("Reject project", vManager, "0", vRequester, "3");
+		Browser vRequesterBrowser = Browser.LogIn(vRequester, "pw");
+		int vRequest = Submit(vRequesterBrowser, "Rejected " + vRequester);
+		Assert.Null(Browser.Link(List(vRequesterBrowser, "1, 3"), vRequest.ToString(), "Edit"));
+
+		Browser vBrowser = Browser.LogIn(vManager, "pw");
+		WebPage vList = List(vBrowser, "0");
+		vBrowser.Post(vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit")), new() { ["edReason"] = "No" }, "btReject");
+		Assert.Equal("3", Status(vRequest));
+
+		vList = List(vRequesterBrowser, "1, 3");
+		WebPage vEdit = vRequesterBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit"));
+		Assert.Contains("id=\"btSubmit\"", vEdit.Html);
+		Assert.DoesNotContain("id=\"btAccept\"", vEdit.Html);
+		vRequesterBrowser.Post(vEdit, new() { ["edReason"] = "Please reconsider" }, "btSubmit");
+		Assert.Equal("1", Status(vRequest));
+
+		vList = List(vBrowser, "0");
+		vBrowser.Post(vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit")), new() { ["edReason"] = "Still no" }, "btReject");
+		vList = List(vRequesterBrowser, "1, 3");
+		vEdit = vRequesterBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit"));
+		vRequesterBrowser.Post(vEdit, new(), "btDelete");
+		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_request WHERE requestid = ?", vRequest)));
+		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_requesthistory WHERE requestid = ?", vRequest)));
+	}
+
+	[Fact]
+	public void ViewShowsHistoryPrintsAndGoesBack()
+	{
+		string vRequester = Db.User("RV");
+		Db.Project("View request project", vRequester, "3");
+		Browser vBrowser = Browser.LogIn(vRequester, "pw");
+		string vTitle = "Viewed " + vRequester;
+		int vRequest = Submit(vBrowser, vTitle);
+		WebPage vList = vBrowser.Post(vBrowser.Get("RequestsList.aspx"), new() { ["edTitle"] = vTitle }, "btSearch");
+		Assert.StartsWith("%PDF", vBrowser.Post(vList, new(), "btPrint").Html);
+		WebPage vView = vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "View"));
+		Assert.Contains(vTitle, vView.Html);
+		Assert.Contains(DateTime.Now.ToString("dd MMM yyyy").ToUpper(), vView.Html);
+		Assert.Contains("Submitted", vView.Html);
+		Assert.DoesNotContain("id=\"btEdit\"", vView.Html);
+		Assert.StartsWith("%PDF", vBrowser.Post(vView, new(), "btPrint").Html);
+		vList = vBrowser.Post(vView, new(), "btBack");
+		Assert.Contains("value=\"" + vTitle + "\"", vList.Html);
+		Assert.NotNull(Browser.Link(vList, vRequest.ToString(), "View"));
+	}
+}
