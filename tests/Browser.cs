@@ -114,22 +114,17 @@ public static class Db
 {
 	public static readonly string ConnectionString = "Server=127.0.0.1;Port=3407;Database=tracker;User ID=tracker;Password=tracker;SslMode=None";
 
-	public static int Run(string ASql, params object[] AValues)
-	{
-		using var vConn = new MySqlConnection(ConnectionString);
-		vConn.Open();
-		using var vCommand = new MySqlCommand(ASql, vConn);
-		foreach (object vValue in AValues) vCommand.Parameters.Add(new MySqlParameter { Value = vValue });
-		return vCommand.ExecuteNonQuery();
-	}
+	public static int Run(string ASql, params object[] AValues) { return (int)Execute(c => c.ExecuteNonQuery(), ASql, AValues); }
 
-	public static object Scalar(string ASql, params object[] AValues)
+	public static object Scalar(string ASql, params object[] AValues) { return Execute(c => c.ExecuteScalar(), ASql, AValues); }
+
+	private static object Execute(Func<MySqlCommand, object> AAction, string ASql, object[] AValues)
 	{
 		using var vConn = new MySqlConnection(ConnectionString);
 		vConn.Open();
 		using var vCommand = new MySqlCommand(ASql, vConn);
 		foreach (object vValue in AValues) vCommand.Parameters.Add(new MySqlParameter { Value = vValue });
-		return vCommand.ExecuteScalar();
+		return AAction(vCommand);
 	}
 
 	private static int FNext = (int)(DateTime.Now.Ticks % 100000) * 10;
