@@ -274,14 +274,10 @@ namespace Root.Reports
 		private void CommitRow()
 		{
 			if (FRow == null) return;
-			List<string>[] vLines = new List<string>[FColumns.Count];
-			double vHeight = 0;
 			for (int i = 0; i < FColumns.Count; i++)
-			{
-				RepString vCell = FRow[i] ?? new RepString(FHeaderFont, "");
-				vLines[i] = Wrap(vCell, FColumns[i].WidthMM - 2 * PADDING, FColumns[i].cellDef.textMode);
-				vHeight = Math.Max(vHeight, vLines[i].Count * vCell.FontProp.rLineFeedMM + 2 * PADDING);
-			}
+				if (FRow[i] == null) FRow[i] = new RepString(FHeaderFont, "");
+			List<string>[] vLines;
+			double vHeight = LayoutRow(FRow, false, out vLines);
 			if (FContainer == null || FY + vHeight > FContainer.rHeightMM) StartContainer();
 			PlaceRow(vLines, FRow, vHeight, cellDef, false);
 			FRow = null;
@@ -294,16 +290,24 @@ namespace Root.Reports
 			RaiseNewContainer(vContainer);
 			FContainer = vContainer;
 			FY = 0;
-			List<string>[] vLines = new List<string>[FColumns.Count];
 			RepString[] vHeaders = new RepString[FColumns.Count];
+			for (int i = 0; i < FColumns.Count; i++) vHeaders[i] = new RepString(FHeaderFont, FColumns[i].Header);
+			List<string>[] vLines;
+			double vHeight = LayoutRow(vHeaders, true, out vLines);
+			PlaceRow(vLines, vHeaders, vHeight, headerCellDef, true);
+		}
+
+		// Wraps each cell inside its column (header cells always wrap) and gives the row's height.
+		private double LayoutRow(RepString[] ACells, bool AHeader, out List<string>[] ALines)
+		{
+			ALines = new List<string>[FColumns.Count];
 			double vHeight = 0;
 			for (int i = 0; i < FColumns.Count; i++)
 			{
-				vHeaders[i] = new RepString(FHeaderFont, FColumns[i].Header);
-				vLines[i] = Wrap(vHeaders[i], FColumns[i].WidthMM - 2 * PADDING, TextMode.MultiLine);
-				vHeight = Math.Max(vHeight, vLines[i].Count * FHeaderFont.rLineFeedMM + 2 * PADDING);
+				ALines[i] = Wrap(ACells[i], FColumns[i].WidthMM - 2 * PADDING, AHeader ? TextMode.MultiLine : FColumns[i].cellDef.textMode);
+				vHeight = Math.Max(vHeight, ALines[i].Count * ACells[i].FontProp.rLineFeedMM + 2 * PADDING);
 			}
-			PlaceRow(vLines, vHeaders, vHeight, headerCellDef, true);
+			return vHeight;
 		}
 
 		private void PlaceRow(List<string>[] ALines, RepString[] ACells, double AHeight, CellDef ARowDef, bool AHeader)
@@ -311,14 +315,13 @@ namespace Root.Reports
 			double vX = 0;
 			for (int i = 0; i < FColumns.Count; i++)
 			{
-				RepString vCell = ACells[i] ?? new RepString(FHeaderFont, "");
 				double vAlignH = AHeader ? ARowDef.rAlignH : FColumns[i].cellDef.rAlignH;
 				double vWidth = FColumns[i].WidthMM - 2 * PADDING;
 				double vY = FY + PADDING;
 				foreach (string vLine in ALines[i])
 				{
-					FContainer.Place(vX + PADDING + vAlignH * vWidth, vY, vAlignH, 0, new RepString(vCell.FontProp, vLine) );
-					vY += vCell.FontProp.rLineFeedMM;
+					FContainer.Place(vX + PADDING + vAlignH * vWidth, vY, vAlignH, 0, new RepString(ACells[i].FontProp, vLine));
+					vY += ACells[i].FontProp.rLineFeedMM;
 				}
 				vX += FColumns[i].WidthMM;
 			}
