@@ -1,5 +1,6 @@
 -- Schema and seed of the bug tracker's database (MariaDB). Ids the code quotes are text, ids it
 -- writes bare are integers, dates are text (yyyyMMdd or yyyyMMddHHmmss).
+-- Deleting a project, a job or a user deletes the rows that depend on it.
 CREATE TABLE bb_app (appid VARCHAR(10) PRIMARY KEY, description VARCHAR(50), textvalue VARCHAR(50), numvalue INT);
 CREATE TABLE bb_user (userid VARCHAR(20) PRIMARY KEY, pwd VARCHAR(100), name VARCHAR(100), email VARCHAR(100),
   administrator CHAR(1), notifyaddproject CHAR(1), notifychgproject CHAR(1), notifyremproject CHAR(1),
@@ -7,8 +8,11 @@ CREATE TABLE bb_user (userid VARCHAR(20) PRIMARY KEY, pwd VARCHAR(100), name VAR
 CREATE TABLE bb_log (logid INT PRIMARY KEY, userid VARCHAR(20), logdate VARCHAR(14));
 CREATE TABLE bb_project (projectid INT PRIMARY KEY, name VARCHAR(100), description TEXT, creationdate VARCHAR(8), insertuserid VARCHAR(20));
 CREATE TABLE bb_userright (rightid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
-CREATE TABLE bb_userproject (projectid INT, userid VARCHAR(20), rightid VARCHAR(10));
-CREATE TABLE bb_area (projectid INT, areaid INT, name VARCHAR(100));
+CREATE TABLE bb_userproject (projectid INT, userid VARCHAR(20), rightid VARCHAR(10), PRIMARY KEY (projectid, userid),
+  FOREIGN KEY (projectid) REFERENCES bb_project (projectid) ON DELETE CASCADE,
+  FOREIGN KEY (userid) REFERENCES bb_user (userid) ON DELETE CASCADE);
+CREATE TABLE bb_area (projectid INT, areaid INT, name VARCHAR(100), PRIMARY KEY (projectid, areaid),
+  FOREIGN KEY (projectid) REFERENCES bb_project (projectid) ON DELETE CASCADE);
 CREATE TABLE bb_status (statusid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_priority (priorityid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_jobtype (jobtypeid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
@@ -17,8 +21,10 @@ CREATE TABLE bb_job (jobid INT PRIMARY KEY, title VARCHAR(200), description TEXT
   insertdate VARCHAR(14), owneruserid VARCHAR(20), ownernote TEXT, assigneduserid VARCHAR(20), expirydate VARCHAR(14),
   assignmentdate VARCHAR(14), closedate VARCHAR(14), closenote TEXT, requestid INT NULL);
 CREATE TABLE bb_jobhistory (jobid INT, historyid INT, owneruserid VARCHAR(20), assigneduserid VARCHAR(20),
-  statusid VARCHAR(10), priorityid VARCHAR(10), assignmentdate VARCHAR(14), changedate VARCHAR(14));
-CREATE TABLE bb_jobcomment (jobid INT, commentid INT, userid VARCHAR(20), insertdate VARCHAR(14), note TEXT);
+  statusid VARCHAR(10), priorityid VARCHAR(10), assignmentdate VARCHAR(14), changedate VARCHAR(14), PRIMARY KEY (jobid, historyid),
+  FOREIGN KEY (jobid) REFERENCES bb_job (jobid) ON DELETE CASCADE);
+CREATE TABLE bb_jobcomment (jobid INT, commentid INT, userid VARCHAR(20), insertdate VARCHAR(14), note TEXT, PRIMARY KEY (jobid, commentid),
+  FOREIGN KEY (jobid) REFERENCES bb_job (jobid) ON DELETE CASCADE);
 CREATE TABLE bb_requeststatus (requeststatusid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_request (requestid INT PRIMARY KEY, title VARCHAR(200), description TEXT, insertuserid VARCHAR(20),
   projectid INT, areaid INT, jobtypeid VARCHAR(10), progrid INT);

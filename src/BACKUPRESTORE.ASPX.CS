@@ -101,7 +101,7 @@ namespace BugBye
 						daData.Fill(dsData, FListaTabelle[it].ToString());
 					}
 
-					dsData.WriteXml(Application["BACKUPDIR"].ToString() + @"\Backup" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".xml");
+					dsData.WriteXml(Application["BACKUPDIR"].ToString() + @"\Backup" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".xml", XmlWriteMode.WriteSchema);
 					loadFileList();
 					lbResult.Text = "Backup Completed";
 					
@@ -257,6 +257,8 @@ namespace BugBye
 			FListaTabelle.Add("BB_JOBHISTORY");
 			FListaTabelle.Add("BB_REQUEST");
 			FListaTabelle.Add("BB_REQUESTHISTORY");
+			FListaTabelle.Add("BB_TODOSTATUS");
+			FListaTabelle.Add("BB_TODO");
 		}
 
 		private ArrayList FListaTabelle = new ArrayList();

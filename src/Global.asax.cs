@@ -43,7 +43,7 @@ namespace BugBye
 		protected void Application_Error(object sender, EventArgs e)
 		{
 			Exception vError = Server.GetLastError();
-			if (vError is HttpUnhandledException && vError.InnerException != null)
+			while (vError is HttpUnhandledException && vError.InnerException != null)
 				vError = vError.InnerException;
 			if (vError == null || vError is HttpException)
 				return;

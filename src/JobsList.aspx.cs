@@ -128,6 +128,9 @@ namespace BugBye
           cbExpiryDate.SelectedIndex = cbExpiryDate.Items.IndexOf(cbExpiryDate.Items.FindByValue(stJobSearchField.ExpiryDateRangeType));
           edExpiryDateFrom.Text = stJobSearchField.ExpiryDateFrom;
           edExpiryDateTo.Text = stJobSearchField.ExpiryDateTo;
+          cbCloseDate.SelectedIndex = cbCloseDate.Items.IndexOf(cbCloseDate.Items.FindByValue(stJobSearchField.CloseDateRangeType));
+          edCloseDateFrom.Text = stJobSearchField.CloseDateFrom;
+          edCloseDateTo.Text = stJobSearchField.CloseDateTo;
           // The user lists are matched by text, because that is what btSearch stores for them.
           cbUserInsertedBy.SelectedIndex = cbUserInsertedBy.Items.IndexOf(cbUserInsertedBy.Items.FindByText(stJobSearchField.InsertUser));
           cbUserAssignedBy.SelectedIndex = cbUserAssignedBy.Items.IndexOf(cbUserAssignedBy.Items.FindByText(stJobSearchField.AssignedByUser));
@@ -548,11 +551,10 @@ namespace BugBye
               grJob.CurrentPageIndex = 0;
             else
             {
-              // Keeps a restored page number inside the new result. Integer division is used: with
-              // 45 rows, PageSize 10 and a saved page of 6, 45 / 10 = 4 is less than 6, so the
-              // grid moves to the last page, PageCount - 1 = 4.
-              if ((grJob.VirtualItemCount / grJob.PageSize) < stJobSearchField.PageNumber)
-                grJob.CurrentPageIndex = grJob.PageCount - 1 ;
+              // Keeps a restored page number inside the new result: with 40 rows, PageSize 10 and
+              // a saved page of 6, the last page is (40 - 1) / 10 = 3, so the grid moves to page 3.
+              if (((grJob.VirtualItemCount - 1) / grJob.PageSize) < stJobSearchField.PageNumber)
+                grJob.CurrentPageIndex = (grJob.VirtualItemCount - 1) / grJob.PageSize;
               else
                 grJob.CurrentPageIndex = stJobSearchField.PageNumber;
             }

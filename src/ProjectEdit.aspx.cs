@@ -533,8 +533,7 @@ namespace BugBye
 				daData.DeleteCommand.CommandText =
 					"DELETE FROM bb_project WHERE projectid = " + 
 					ViewState["PROJECTID"].ToString();
-				// Only the bb_project row is deleted here; its user and area rows are not removed
-				// by this code.
+				// The database removes the project's user and area rows with it.
 				daData.DeleteCommand.ExecuteNonQuery();
 
 				// switch to ProjectsList

@@ -286,8 +286,8 @@ namespace BugBye
 					grProject.VirtualItemCount = Convert.ToInt32(daData.SelectCommand.ExecuteScalar());
 					if (AFrom == "S") grProject.CurrentPageIndex = 0; else
 					{
-						if (grProject.PageCount < stProjectSearchField.PageNumber)
-							grProject.CurrentPageIndex = grProject.PageCount - 1;
+						if ((grProject.VirtualItemCount - 1) / grProject.PageSize < stProjectSearchField.PageNumber)
+							grProject.CurrentPageIndex = (grProject.VirtualItemCount - 1) / grProject.PageSize;
 						else
 							grProject.CurrentPageIndex = stProjectSearchField.PageNumber;
 					}

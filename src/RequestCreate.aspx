@@ -5,7 +5,7 @@
 <h3>Submit request</h3>
 <asp:ValidationSummary id="vsGeneral" runat="server" />
 <table>
-<tr><td>Project</td><td><asp:DropDownList id="cbProject" runat="server" DataTextField="name" DataValueField="projectid" /></td></tr>
+<tr><td>Project</td><td><asp:DropDownList id="cbProject" runat="server" AutoPostBack="true" DataTextField="name" DataValueField="projectid" /></td></tr>
 <tr><td>Area</td><td><asp:DropDownList id="cbArea" runat="server" DataTextField="name" DataValueField="areaid" /></td></tr>
 <tr><td>Title</td><td><asp:TextBox id="edTitle" runat="server" Columns="60" /><asp:RequiredFieldValidator id="rfTitle" runat="server" ControlToValidate="edTitle" ErrorMessage="The title is required" Display="None" /></td></tr>
 <tr><td>Description</td><td><asp:TextBox id="edDescription" runat="server" TextMode="MultiLine" Rows="5" Columns="60" /><asp:RequiredFieldValidator id="rfDescription" runat="server" ControlToValidate="edDescription" ErrorMessage="The description is required" Display="None" /></td></tr>

@@ -66,6 +66,7 @@ namespace BugBye
 		{
 			this.dbConn = new System.Data.OleDb.OleDbConnection();
 			this.cmData = new System.Data.OleDb.OleDbCommand();
+			this.cbProject.SelectedIndexChanged += new System.EventHandler(this.cbProject_SelectedIndexChanged);
 			this.btSubmit.Click += new System.EventHandler(this.btSubmit_Click);
 			this.btBack.Click += new System.EventHandler(this.btBack_Click);
 			// 
@@ -76,6 +77,20 @@ namespace BugBye
 
 		}
 		#endregion
+
+		private void cbProject_SelectedIndexChanged(object sender, System.EventArgs e)
+		// change project: re-fill area combo
+		{
+			TGeneral.dbOpenConnection(ref dbConn);
+			try
+			{
+				loadComboAreas();
+			}
+			finally
+			{
+				dbConn.Close();
+			}
+		}
 
 		private void btSubmit_Click(object sender, System.EventArgs e)
 		{

@@ -72,12 +72,14 @@ namespace BugBye
 					} else {
 						// Check if the form comes from another form, if button back has been pressed, if so load search data.
 						if (stRequestSearchField.Search) {
-							// Data stored in session, load form
+							// Data stored in session, load form: the level first, then its projects
+							cbLevel.SelectedIndex = cbLevel.Items.IndexOf(cbLevel.Items.FindByValue(stRequestSearchField.LevelID));
+							loadComboProjects();
+							setButton();
 							cbProject.SelectedIndex = cbProject.Items.IndexOf(cbProject.Items.FindByValue(stRequestSearchField.ProjectID));
 							cbJobType.SelectedIndex = cbJobType.Items.IndexOf(cbJobType.Items.FindByValue(stRequestSearchField.JobTypeID));
 							cbStatus.SelectedIndex = cbStatus.Items.IndexOf(cbStatus.Items.FindByValue(stRequestSearchField.StatusID));
 							edTitle.Text = stRequestSearchField.Title;
-							cbLevel.SelectedIndex = cbLevel.Items.IndexOf(cbLevel.Items.FindByValue(stRequestSearchField.LevelID));
 
 							// Load grid
 							grRequest.CurrentPageIndex = stRequestSearchField.PageNumber;
@@ -395,9 +397,9 @@ namespace BugBye
 					if (AFrom == "S")
 						grRequest.CurrentPageIndex = 0;
 					else {
-						Int32 page = grRequest.VirtualItemCount / grRequest.PageSize;
+						Int32 page = (grRequest.VirtualItemCount - 1) / grRequest.PageSize;
 						if (page < stRequestSearchField.PageNumber)
-							grRequest.CurrentPageIndex = grRequest.PageCount-1;
+							grRequest.CurrentPageIndex = page;
 						else
 							grRequest.CurrentPageIndex = stRequestSearchField.PageNumber;
 					}

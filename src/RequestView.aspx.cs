@@ -204,7 +204,7 @@ namespace BugBye
 		/// Set the visibility of the edit button.
 		/// </summary>
 		public void setButton(string AStatusID, string ARightID) {
-			if (((ARightID == "0") && (AStatusID == "1")) || ((ARightID == "1, 3") && (AStatusID == "3")))
+			if (((ARightID == "0") && (AStatusID == "1")) || ((ARightID == "1" || ARightID == "3") && (AStatusID == "3")))
 				btEdit.Visible = true;
 			else
 				btEdit.Visible = false;

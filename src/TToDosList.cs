@@ -286,9 +286,9 @@ namespace BugBye
 						grToDo.CurrentPageIndex = 0;
 					else
 					{
-						int totalPage = grToDo.VirtualItemCount / grToDo.PageSize;
+						int totalPage = (grToDo.VirtualItemCount - 1) / grToDo.PageSize;
 						if (totalPage < stToDoSearchField.PageNumber)
-							grToDo.CurrentPageIndex = grToDo.PageCount - 1;
+							grToDo.CurrentPageIndex = totalPage;
 						else
 							grToDo.CurrentPageIndex = stToDoSearchField.PageNumber;
 					}

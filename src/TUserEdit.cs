@@ -244,6 +244,8 @@ namespace BugBye
 					}
 					daData.InsertCommand.CommandText = sqSql;
 					daData.InsertCommand.ExecuteNonQuery();
+					edPassword.Attributes["Value"] = edPassword.Text;
+					edConfirmPassword.Attributes["Value"] = edPassword.Text;
 					// Back to users list
 					if (ViewState["FROM"].ToString() == "UL")
 						Server.Transfer("UsersList.aspx");

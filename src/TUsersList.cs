@@ -188,9 +188,9 @@ namespace BugBye {
 						}
 						else
 						{
-							int upbound = grUser.VirtualItemCount / grUser.PageSize;
+							int upbound = (grUser.VirtualItemCount - 1) / grUser.PageSize;
 							if (upbound < stUserSearchField.PageNumber) 
-								grUser.CurrentPageIndex = grUser.PageCount - 1;
+								grUser.CurrentPageIndex = upbound;
 							else
 								grUser.CurrentPageIndex = stUserSearchField.PageNumber;
 						}

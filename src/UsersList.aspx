@@ -8,7 +8,7 @@
 <table>
 <tr><td>User ID</td><td><asp:TextBox id="edUserID" runat="server" /></td></tr>
 <tr><td>Name</td><td><asp:TextBox id="edName" runat="server" /></td></tr>
-<tr><td>Level</td><td><asp:DropDownList id="cbLevel" runat="server"><asp:ListItem Value="">&lt;All&gt;</asp:ListItem><asp:ListItem Value="Y">Administrators</asp:ListItem><asp:ListItem Value="N">Users</asp:ListItem></asp:DropDownList></td></tr>
+<tr><td>Level</td><td><asp:DropDownList id="cbLevel" runat="server"><asp:ListItem Value="" Text="&lt;All&gt;" /><asp:ListItem Value="Y">Administrators</asp:ListItem><asp:ListItem Value="N">Users</asp:ListItem></asp:DropDownList></td></tr>
 </table>
 <asp:Button id="btSearch" runat="server" Text="Search" /> <asp:Button id="btCreate" runat="server" Text="Create" />
 </asp:Panel>

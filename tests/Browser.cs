@@ -12,6 +12,18 @@ public class WebPage
 	public byte[] Bytes;
 	public int Status;
 	public bool Has(string AText) { return Html.Contains(AText); }
+
+	/// <summary>The drawing commands of a PDF page, its compressed content streams inflated.</summary>
+	public string PdfText()
+	{
+		string vText = "";
+		foreach (Match vStream in Regex.Matches(System.Text.Encoding.Latin1.GetString(Bytes), "<</Length (\\d+)/Filter/FlateDecode>>\nstream\n"))
+		{
+			var vInflate = new System.IO.Compression.ZLibStream(new MemoryStream(Bytes, vStream.Index + vStream.Length, int.Parse(vStream.Groups[1].Value)), System.IO.Compression.CompressionMode.Decompress);
+			vText += new StreamReader(vInflate, System.Text.Encoding.Latin1).ReadToEnd();
+		}
+		return vText;
+	}
 }
 
 public class Browser

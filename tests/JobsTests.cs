@@ -20,6 +20,8 @@ public class JobsTests
 		string vUser = Db.User("JL");
 		int vProject = Db.Project("List project", vUser, "0");
 		for (int i = 1; i <= 12; i++) Db.Job(vProject, "Paged job " + i.ToString("00"), i <= 11 ? "1" : "4", vUser);
+		Db.Run("UPDATE bb_job SET insertdate = '20250101120000' WHERE title = 'Paged job 12' AND projectid = ?", vProject);
+		foreach (string vTitle in new[] { "Sorted B", "Sorted C", "Sorted A" }) Db.Job(vProject, vTitle, "1", vUser);
 		Browser vBrowser = Browser.LogIn(vUser, "pw");
 
 		WebPage vPage = Search(vBrowser, new() { ["edTitle"] = "Paged job", ["cbStatus"] = "1" });
@@ -31,17 +33,18 @@ public class JobsTests
 		Assert.DoesNotContain("Paged job 01", vPage.Html);
 
 		vPage = Search(vBrowser, new() { ["edTitle"] = "Paged job 1", ["cbInsertDate"] = "A", ["edInsertDateFrom"] = DateTime.Now.ToString("dd/MM/yyyy") });
-		Assert.Contains("Paged job 12", vPage.Html);
+		Assert.Contains("Paged job 10", vPage.Html);
+		Assert.DoesNotContain("Paged job 12", vPage.Html);
 		vPage = Search(vBrowser, new() { ["edTitle"] = "Paged job", ["cbInsertDate"] = "B", ["edInsertDateFrom"] = DateTime.Now.ToString("dd/MM/yyyy") });
+		Assert.Contains("Paged job 12", vPage.Html);
 		Assert.DoesNotContain("Paged job 01", vPage.Html);
 
-		vPage = Search(vBrowser, new() { ["edTitle"] = "Paged job" });
+		vPage = Search(vBrowser, new() { ["edTitle"] = "Sorted" });
 		string vTitleSort = Regex.Match(vPage.Html, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">Title<").Groups[1].Value;
 		vPage = vBrowser.Post(vPage, new(), vTitleSort + "|");
-		Assert.True(vPage.Html.IndexOf("Paged job 01") < vPage.Html.IndexOf("Paged job 02"));
+		Assert.Matches("(?s)Sorted A.*Sorted B.*Sorted C", vPage.Html);
 		vPage = vBrowser.Post(vPage, new(), vTitleSort + "|");
-		Assert.Contains("Paged job 12", vPage.Html);
-		Assert.True(vPage.Html.IndexOf("Paged job 12") < vPage.Html.IndexOf("Paged job 11"));
+		Assert.Matches("(?s)Sorted C.*Sorted B.*Sorted A", vPage.Html);
 	}
 
 	[Fact]
@@ -132,9 +135,12 @@ public class JobsTests
 		Assert.Contains("value=\"4\">Closed", vEdit.Html);
 		Assert.DoesNotContain("id=\"btDelete\"", vEdit.Html);
 
+		Db.Run("INSERT INTO bb_jobcomment VALUES (?, 1, ?, '20260101000000', 'Gone with the job')", vJob, vManager);
 		Browser vBrowser = Browser.LogIn(vManager, "pw");
 		vBrowser.Post(OpenJob(vBrowser, vJob, "Edit"), new(), "btDelete|");
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_job WHERE jobid = ?", vJob)));
+		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_jobhistory WHERE jobid = ?", vJob)));
+		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_jobcomment WHERE jobid = ?", vJob)));
 	}
 
 	[Fact]
@@ -166,14 +172,23 @@ public class JobsTests
 	{
 		string vUser = Db.User("JB");
 		int vProject = Db.Project("Back project", vUser, "0");
-		int vJob = Db.Job(vProject, "Kept search job", "1", vUser);
+		int vJob = Db.Job(vProject, "Kept search job", "4", vUser);
+		Db.Job(vProject, "Kept search open job", "1", vUser);
 		Db.Job(vProject, "Other job", "1", vUser);
+		Db.Run("UPDATE bb_job SET closedate = ? WHERE jobid = ?", DateTime.Now.ToString("yyyyMMddHHmmss"), vJob);
+		string vToday = DateTime.Now.ToString("dd/MM/yyyy");
 		Browser vBrowser = Browser.LogIn(vUser, "pw");
-		WebPage vList = Search(vBrowser, new() { ["edTitle"] = "Kept search" });
+		WebPage vList = Search(vBrowser, new() { ["edTitle"] = "Kept search", ["cbCloseDate"] = "W", ["edCloseDateFrom"] = vToday, ["edCloseDateTo"] = vToday });
 		WebPage vView = vBrowser.Post(vList, new(), Browser.Link(vList, vJob.ToString(), "View"));
 		vList = vBrowser.Post(vView, new(), "btBack");
 		Assert.Contains("value=\"Kept search\"", vList.Html);
+		var vFields = Browser.Fields(vList.Html);
+		Assert.Contains(new KeyValuePair<string, string>("cbCloseDate", "W"), vFields);
+		Assert.Contains(new KeyValuePair<string, string>("edCloseDateFrom", vToday), vFields);
+		Assert.Contains(new KeyValuePair<string, string>("edCloseDateTo", vToday), vFields);
+		vList = vBrowser.Post(vList, new(), "btSearch");
 		Assert.Contains("Kept search job", vList.Html);
+		Assert.DoesNotContain("Kept search open job", vList.Html);
 		Assert.DoesNotContain("Other job", vList.Html);
 	}
 
@@ -199,8 +214,8 @@ public class JobsTests
 		int vOther = Db.Project("Stranger project", "ADMIN", "0");
 		Browser vBrowser = Browser.LogIn(vUser, "pw");
 		Assert.Contains("Popup project", vBrowser.Get("ProjectPopup.aspx?FROM=JL&PROJECTID=" + vMine).Html);
-		Assert.Equal(500, vBrowser.Get("ProjectPopup.aspx?FROM=XX&PROJECTID=" + vMine).Status);
-		Assert.Equal(500, vBrowser.Get("ProjectPopup.aspx?FROM=JL&PROJECTID=abc").Status);
+		Assert.Contains("EInputError", vBrowser.Get("ProjectPopup.aspx?FROM=XX&PROJECTID=" + vMine).Html);
+		Assert.Contains("EInputError", vBrowser.Get("ProjectPopup.aspx?FROM=JL&PROJECTID=abc").Html);
 		WebPage vStranger = vBrowser.Get("ProjectPopup.aspx?FROM=JL&PROJECTID=" + vOther);
 		Assert.Equal(500, vStranger.Status);
 		Assert.Contains("ESecurityError", vStranger.Html);

@@ -21,7 +21,9 @@ public class ProjectsTests
 	[Fact]
 	public void CreateSavesRightsAreasAndSendsAddedMail()
 	{
-		string vManager = Db.User("PMGR"), vDeveloper = Db.User("PDEV"), vName = "Created " + vManager;
+		string vManager = Db.User("PMGR"), vDeveloper = Db.User("PDEV"), vExcluded = Db.User("PEXC"), vStranger = Db.User("PSTR"), vName = "Created " + vManager;
+		int vFreed = Db.Project("Freed project", vStranger, "1");
+		Db.Run("DELETE FROM bb_project WHERE projectid = ?", vFreed);
 		Browser vBrowser = Browser.LogIn();
 		WebPage vEdit = vBrowser.Post(vBrowser.Get("ProjectsList.aspx"), new(), "btCreate");
 		Assert.Contains(">Manager<", vEdit.Html);
@@ -32,6 +34,12 @@ public class ProjectsTests
 
 		vPage = Include(vBrowser, vPage, vManager, "0");
 		vPage = Include(vBrowser, vPage, vDeveloper, "1.0");
+		vPage = Include(vBrowser, vPage, vExcluded, "1");
+		vPage = vBrowser.Post(vPage, new() { ["tvSelectedUsers"] = NodeIndex(vPage, vExcluded) }, "btExclude");
+		vPage = vBrowser.Post(vPage, new(), "btExclude");
+		Assert.Equal(200, vPage.Status);
+		Assert.Equal("1.0", NodeIndex(vPage, vDeveloper));
+		Assert.Equal("", NodeIndex(vPage, vExcluded));
 		vPage = vBrowser.Post(vPage, new() { ["edAreaName"] = "" }, "btAdd");
 		Assert.Contains("Area name is empty", vPage.Html);
 		vPage = vBrowser.Post(vPage, new() { ["edAreaName"] = "Core" }, "btAdd");
@@ -41,9 +49,13 @@ public class ProjectsTests
 		Assert.Contains("<title>Projects</title>", vPage.Html);
 
 		object vProject = Db.Scalar("SELECT projectid FROM bb_project WHERE name = ?", vName);
+		Assert.Equal(vFreed, vProject);
+		Assert.Null(Db.Scalar("SELECT rightid FROM bb_userproject WHERE projectid = ? AND userid = ?", vProject, vStranger));
+		Assert.Empty(Mail.To(vStranger.ToLower() + "@example.com"));
 		Assert.Equal("0", Db.Scalar("SELECT rightid FROM bb_userproject WHERE projectid = ? AND userid = ?", vProject, vManager));
 		Assert.Equal("1", Db.Scalar("SELECT rightid FROM bb_userproject WHERE projectid = ? AND userid = ?", vProject, vDeveloper));
 		Assert.Equal("Core", Db.Scalar("SELECT name FROM bb_area WHERE projectid = ?", vProject));
+		Assert.Null(Db.Scalar("SELECT rightid FROM bb_userproject WHERE projectid = ? AND userid = ?", vProject, vExcluded));
 		Assert.Contains(Mail.To(vDeveloper.ToLower() + "@example.com"), m => m.Contains("Added to project: " + vName));
 	}
 
@@ -81,26 +93,32 @@ public class ProjectsTests
 	public void ListShowsEditAndCreateOnlyToThoseAllowedAndPrints()
 	{
 		string vUser = Db.User("PLU");
-		int vManaged = Db.Project("Managed listed", vUser, "0");
 		int vViewed = Db.Project("Viewed listed", vUser, "2");
+		for (int i = 0; i < 9; i++) Db.Project("Filler listed", vUser, "2");
+		int vManaged = Db.Project("Managed listed", vUser, "0");
 		Browser vBrowser = Browser.LogIn(vUser, "pw");
 		WebPage vList = Search(vBrowser, "listed");
 		Assert.DoesNotContain("id=\"btCreate\"", vList.Html);
-		Assert.NotNull(Browser.Link(vList, vManaged.ToString(), "Edit"));
 		Assert.Null(Browser.Link(vList, vViewed.ToString(), "Edit"));
 		Assert.StartsWith("%PDF", vBrowser.Post(vList, new(), "btPrint").Html);
 
-		WebPage vView = vBrowser.Post(vList, new(), Browser.Link(vList, vViewed.ToString(), "View"));
+		vList = vBrowser.Post(vList, new(), Regex.Match(vList.Html, "__doPostBack\\(&#39;(grProject[^&]*)&#39;,&#39;&#39;\\)\">2<").Groups[1].Value + "|");
+		Assert.NotNull(Browser.Link(vList, vManaged.ToString(), "Edit"));
+		vList = vBrowser.Post(vBrowser.Post(vList, new(), Browser.Link(vList, vManaged.ToString(), "View")), new(), "btBack");
+		Assert.NotNull(Browser.Link(vList, vManaged.ToString(), "Edit"));
+		WebPage vView = vBrowser.Post(vList, new(), Browser.Link(vList, vManaged.ToString(), "View"));
+		vList = vBrowser.Post(vBrowser.Post(vView, new(), "btEdit"), new(), "btDelete|");
+		Assert.Null(Db.Scalar("SELECT name FROM bb_project WHERE projectid = ?", vManaged));
+		Assert.Null(Db.Scalar("SELECT userid FROM bb_userproject WHERE projectid = ?", vManaged));
+		Assert.Null(Db.Scalar("SELECT name FROM bb_area WHERE projectid = ?", vManaged));
+		Assert.NotNull(Browser.Link(vList, vViewed.ToString(), "View"));
+
+		vView = vBrowser.Post(vList, new(), Browser.Link(vList, vViewed.ToString(), "View"));
 		Assert.Contains("Viewed listed", vView.Html);
 		Assert.Contains(vUser, Regex.Match(vView.Html, "(?s)Viewer<.*?</ul>").Value);
 		Assert.DoesNotContain("id=\"btEdit\"", vView.Html);
 		vList = vBrowser.Post(vView, new(), "btBack");
 		Assert.Contains("value=\"listed\"", vList.Html);
-		Assert.Contains("Managed listed", vList.Html);
-
-		vView = vBrowser.Post(vList, new(), Browser.Link(vList, vManaged.ToString(), "View"));
-		WebPage vEdit = vBrowser.Post(vView, new(), "btEdit");
-		vBrowser.Post(vEdit, new(), "btDelete|");
-		Assert.Null(Db.Scalar("SELECT name FROM bb_project WHERE projectid = ?", vManaged));
+		Assert.Contains("Filler listed", vList.Html);
 	}
 }

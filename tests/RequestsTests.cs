@@ -2,16 +2,17 @@ using Xunit;
 
 public class RequestsTests
 {
-	private static WebPage List(Browser ABrowser, string ALevel)
+	private static WebPage List(Browser ABrowser, string ALevel, string AProjectID = null)
 	{
 		WebPage vPage = ABrowser.Get("RequestsList.aspx");
 		if (ALevel == "0") vPage = ABrowser.Post(vPage, new() { ["cbLevel"] = "0" }, "cbLevel|");
-		return ABrowser.Post(vPage, new(), "btSearch");
+		return ABrowser.Post(vPage, AProjectID == null ? new() : new() { ["cbProject"] = AProjectID }, "btSearch");
 	}
 
-	private static int Submit(Browser ABrowser, string ATitle)
+	private static int Submit(Browser ABrowser, string ATitle, int AProjectID = 0)
 	{
 		WebPage vCreate = ABrowser.Post(ABrowser.Get("RequestsList.aspx"), new(), "btCreate");
+		if (AProjectID != 0) vCreate = ABrowser.Post(vCreate, new() { ["cbProject"] = AProjectID.ToString() }, "cbProject|");
 		WebPage vPage = ABrowser.Post(vCreate, new() { ["edTitle"] = ATitle, ["edDescription"] = "Please" }, "btSubmit");
 		Assert.Contains("<title>Requests</title>", vPage.Html);
 		return Convert.ToInt32(Db.Scalar("SELECT requestid FROM bb_request WHERE title = ?", ATitle));
@@ -26,21 +27,24 @@ public class RequestsTests
 	public void SubmitAcceptMakesAJob()
 	{
 		string vManager = Db.User("RMGR"), vRequester = Db.User("RREQ");
-		Db.Project("Request project", vManager, "0", vRequester, "3");
+		int vProject = Db.Project("Request project", vManager, "0", vRequester, "3");
+		Db.Project("Managers own project", vManager, "1");
 		string vTitle = "Accepted " + vRequester;
 		int vRequest = Submit(Browser.LogIn(vRequester, "pw"), vTitle);
 		Assert.Equal("1", Status(vRequest));
 
 		Browser vBrowser = Browser.LogIn(vManager, "pw");
-		WebPage vList = List(vBrowser, "0");
+		WebPage vList = List(vBrowser, "0", vProject.ToString());
 		WebPage vEdit = vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit"));
 		Assert.Contains("id=\"btAccept\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btSubmit\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btDelete\"", vEdit.Html);
 		Assert.Contains("alert('The reason is required", vBrowser.Post(vEdit, new() { ["edReason"] = "" }, "btAccept").Html);
 
-		vBrowser.Post(vEdit, new() { ["edReason"] = "Good idea" }, "btAccept");
+		vList = vBrowser.Post(vEdit, new() { ["edReason"] = "Good idea" }, "btAccept");
 		Assert.Equal("2", Status(vRequest));
+		Assert.Contains(new KeyValuePair<string, string>("cbProject", vProject.ToString()), Browser.Fields(vList.Html));
+		Assert.DoesNotContain("id=\"btCreate\"", vList.Html);
 		Assert.Equal(vRequest, Convert.ToInt32(Db.Scalar("SELECT requestid FROM bb_job WHERE title = ?", vTitle)));
 		Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_jobhistory h, bb_job j WHERE h.jobid = j.jobid AND j.requestid = ?", vRequest)));
 
@@ -67,7 +71,9 @@ public class RequestsTests
 		Assert.Equal("3", Status(vRequest));
 
 		vList = List(vRequesterBrowser, "1, 3");
-		WebPage vEdit = vRequesterBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit"));
+		WebPage vView = vRequesterBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "View"));
+		Assert.Contains("id=\"btEdit\"", vView.Html);
+		WebPage vEdit = vRequesterBrowser.Post(vView, new(), "btEdit");
 		Assert.Contains("id=\"btSubmit\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btAccept\"", vEdit.Html);
 		vRequesterBrowser.Post(vEdit, new() { ["edReason"] = "Please reconsider" }, "btSubmit");
@@ -86,10 +92,13 @@ public class RequestsTests
 	public void ViewShowsHistoryPrintsAndGoesBack()
 	{
 		string vRequester = Db.User("RV");
-		Db.Project("View request project", vRequester, "3");
+		Db.Project("First request project", vRequester, "3");
+		int vProject = Db.Project("View request project", vRequester, "1");
+		Db.Run("UPDATE bb_area SET areaid = 7 WHERE projectid = ?", vProject);
 		Browser vBrowser = Browser.LogIn(vRequester, "pw");
 		string vTitle = "Viewed " + vRequester;
-		int vRequest = Submit(vBrowser, vTitle);
+		int vRequest = Submit(vBrowser, vTitle, vProject);
+		Assert.Equal(7, Convert.ToInt32(Db.Scalar("SELECT areaid FROM bb_request WHERE requestid = ?", vRequest)));
 		WebPage vList = vBrowser.Post(vBrowser.Get("RequestsList.aspx"), new() { ["edTitle"] = vTitle }, "btSearch");
 		Assert.StartsWith("%PDF", vBrowser.Post(vList, new(), "btPrint").Html);
 		WebPage vView = vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "View"));

@@ -30,6 +30,7 @@ public class ToDosTests
 		Assert.DoesNotContain("id=\"btEdit\"", vView.Html);
 		Assert.Contains("value=\"Called back\"", vBrowser.Post(vView, new(), "btBack").Html);
 		Assert.StartsWith("%PDF", vBrowser.Post(vList, new(), "btPrint").Html);
+		Assert.Contains("(TITLE) Tj", vBrowser.Post(List(vBrowser, "no such thing"), new(), "btPrint").PdfText());
 
 		Db.Run("UPDATE bb_todo SET todostatusid = '1' WHERE todoid = ?", vToDo);
 		vList = List(vBrowser, "Called back");

@@ -269,7 +269,7 @@ namespace Root.Reports
 
 		public void NewRow() { CommitRow(); FRow = new RepString[FColumns.Count]; }
 		public void Add(int AColumn, RepString AString) { FRow[AColumn] = AString; }
-		public override void Dispose() { CommitRow(); }
+		public override void Dispose() { CommitRow(); if (FContainer == null) StartContainer(); }
 
 		private void CommitRow()
 		{

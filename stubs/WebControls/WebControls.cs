@@ -22,7 +22,16 @@ namespace Microsoft.Web.UI.WebControls
 		public bool Expanded { get; set; }
 		public TreeNodeCollection Nodes { get { return FNodes; } }
 
-		public void Remove() { if (Owner != null) Owner.Remove(this); }
+		/// <summary>Removes the node; a selection on it or under it moves to its parent.</summary>
+		public void Remove()
+		{
+			if (Owner == null) return;
+			TreeNodeCollection vRoot = Owner;
+			while (vRoot.Parent != null && vRoot.Parent.Owner != null) vRoot = vRoot.Parent.Owner;
+			if (vRoot.Tree != null && (vRoot.Tree.SelectedNodeIndex + ".").StartsWith(GetNodeIndex() + "."))
+				vRoot.Tree.SelectedNodeIndex = Owner.Parent == null ? "0" : Owner.Parent.GetNodeIndex();
+			Owner.Remove(this);
+		}
 
 		/// <summary>"2" for the third top node, "2.0" for its first child.</summary>
 		public string GetNodeIndex()
@@ -60,6 +69,7 @@ namespace Microsoft.Web.UI.WebControls
 	{
 		private readonly ArrayList FItems = new ArrayList();
 		internal readonly TreeNode Parent;
+		internal TreeView Tree;
 
 		internal TreeNodeCollection(TreeNode AParent) { Parent = AParent; }
 
@@ -80,6 +90,8 @@ namespace Microsoft.Web.UI.WebControls
 	public class TreeView : WebControl, IPostBackDataHandler
 	{
 		private readonly TreeNodeCollection FNodes = new TreeNodeCollection(null);
+
+		public TreeView() { FNodes.Tree = this; }
 
 		public TreeNodeCollection Nodes { get { return FNodes; } }
 
