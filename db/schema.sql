@@ -27,7 +27,7 @@ CREATE TABLE bb_jobcomment (jobid INT, commentid INT, userid VARCHAR(20), insert
   FOREIGN KEY (jobid) REFERENCES bb_job (jobid) ON DELETE CASCADE);
 CREATE TABLE bb_requeststatus (requeststatusid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));
 CREATE TABLE bb_request (requestid INT PRIMARY KEY, title VARCHAR(200), description TEXT, insertuserid VARCHAR(20),
-  projectid INT, areaid INT, jobtypeid VARCHAR(10), progrid INT);
+  projectid INT, areaid INT, jobtypeid VARCHAR(10), progrid INT, priorityid VARCHAR(10) DEFAULT '3');
 CREATE TABLE bb_requesthistory (requestid INT, progrid INT, notes TEXT, insertuserid VARCHAR(20), insertdate VARCHAR(14),
   requeststatusid VARCHAR(10));
 CREATE TABLE bb_todostatus (todostatusid VARCHAR(10) PRIMARY KEY, description VARCHAR(50));

@@ -242,6 +242,8 @@ namespace BugBye
 					int vJobID;
 					TGeneral.TJobNotify vJNotify = new TGeneral.TJobNotify();
 					OleDbTransaction vTran = dbConn.BeginTransaction();
+					// Use global lock to get a correct assignment of the key
+					Application.Lock();
 					try
 					{
 						daData.SelectCommand.Transaction = vTran;
@@ -253,7 +255,7 @@ namespace BugBye
 							vJobID = 1;
 						else
 							vJobID = Convert.ToInt32(vCount) + 1;
-						if ((cbUserID.SelectedItem == null) || (cbUserID.SelectedItem.Text == "") )
+						if ((!cbUserID.Visible) || (cbUserID.SelectedItem == null) || (cbUserID.SelectedItem.Text == "") )
 						{
 							vStatusID = "1";
 							vAssignmentDate = "";
@@ -308,7 +310,6 @@ namespace BugBye
 							TGeneral.insertJobNotify("JA", vAssignedUserID, vJNotify, ref daData);
 						}
 						vTran.Commit();
-						Server.Transfer(APageName);
 					}
 					catch
 					{
@@ -317,7 +318,9 @@ namespace BugBye
 					}
 					finally
 					{
+						Application.UnLock();
 					}
+					Server.Transfer(APageName);
 				}
 				finally
 				{

@@ -367,17 +367,17 @@ namespace BugBye
                     daData.UpdateCommand.ExecuteNonQuery();
 
                     oleTrans.Commit();
-                    
-                    if (ViewState["FROM"].ToString() == "JL")
-                        Server.Transfer("JobsList.aspx");
-                    else
-                        Server.Transfer("JobView.aspx");
                 }
                 catch
                 {
                     oleTrans.Rollback();
                     throw;
                 }
+                    
+                if (ViewState["FROM"].ToString() == "JL")
+                    Server.Transfer("JobsList.aspx");
+                else
+                    Server.Transfer("JobView.aspx");
                 }
                 finally
                 {

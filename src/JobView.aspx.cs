@@ -298,7 +298,7 @@ namespace BugBye
 			//this is to avoid inconsistencies
 			ACommand.CommandText = "SELECT rightid FROM bb_userproject up, bb_job j WHERE up.projectid = j.projectid"
 				+ " AND userid = '" + stUser.UserID.Replace("'", "''") + "' AND jobid = " + ViewState["JOBID"].ToString();
-			string vRight = ACommand.ExecuteScalar().ToString();
+			string vRight = Convert.ToString(ACommand.ExecuteScalar());
 			if (vRight != ""
 				&& (vRight  == "0" || (vRight == "1" && (AAssignedUserID != stUser.UserID || AOwnerID != stUser.UserID) ) )
 				&& AStatusID != "4"  ) //not closed

@@ -28,6 +28,7 @@
  <asp:TextBox id="edExpiryDateTo" runat="server" Columns="10" /><input type="button" value="..." onclick="openCalendar('edExpiryDateTo')"></td></tr>
 <tr><td>Highlight</td><td colspan="3"><asp:RadioButtonList id="rbHighlight" runat="server" RepeatDirection="Horizontal"><asp:ListItem Value="N" Selected="True">None</asp:ListItem><asp:ListItem Value="T">Type</asp:ListItem><asp:ListItem Value="S">Status</asp:ListItem><asp:ListItem Value="P">Priority</asp:ListItem></asp:RadioButtonList></td></tr>
 </table>
+<asp:CustomValidator id="cvDates" runat="server" ErrorMessage="A date range needs its dates as dd/mm/yyyy" Display="None" />
 <asp:Button id="btSearch" runat="server" Text="Search" /> <asp:Button id="btCreate" runat="server" Text="Create" />
 <asp:Button id="btExport" runat="server" Text="Export" Enabled="false" /> <asp:Button id="btPrint" runat="server" Text="Print" Enabled="false" />
 <asp:DataGrid id="grJob" runat="server" DataSource='<%# dsData %>' DataMember="JOBSLIST" AutoGenerateColumns="false" AllowPaging="true" AllowCustomPaging="true" PageSize="10" AllowSorting="true">

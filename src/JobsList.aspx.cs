@@ -42,6 +42,7 @@ namespace BugBye
     protected System.Web.UI.WebControls.Button btCreate;
     protected System.Web.UI.WebControls.Button btExport;
     protected System.Web.UI.WebControls.Button btPrint;
+    protected System.Web.UI.WebControls.CustomValidator cvDates;
     protected System.Data.OleDb.OleDbConnection dbConn;
     protected System.Data.OleDb.OleDbCommand cmDataSelect;
     protected System.Data.OleDb.OleDbDataAdapter daData;
@@ -189,6 +190,7 @@ namespace BugBye
       this.btCreate.Click += new System.EventHandler(this.btCreate_Click);
       this.btExport.Click += new System.EventHandler(this.btExport_Click);
       this.btPrint.Click += new System.EventHandler(this.btPrint_Click);
+      this.cvDates.ServerValidate += new System.Web.UI.WebControls.ServerValidateEventHandler(this.cvDates_ServerValidate);
       this.grJob.ItemCreated += new System.Web.UI.WebControls.DataGridItemEventHandler(this.grJob_ItemCreated);
       this.grJob.ItemCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.grJob_ItemCommand);
       this.grJob.PageIndexChanged += new System.Web.UI.WebControls.DataGridPageChangedEventHandler(this.grJob_PageIndexChanged);
@@ -216,6 +218,7 @@ namespace BugBye
     
     private void btSearch_Click(object sender, System.EventArgs e)
     {
+      if (!Page.IsValid) { TGeneral.registerErrorScript(Page); return; }
       stJobSearchField.AssignedByUser = cbUserAssignedBy.SelectedItem.Text;
       stJobSearchField.AssignedToUser = cbUserAssignedTo.SelectedItem.Text;
       stJobSearchField.AssignmentDateFrom = edAssignmentDateFrom.Text;
@@ -244,6 +247,19 @@ namespace BugBye
       btPrint.Enabled = true;
       // "S" recounts the rows and always starts again from the first page.
       bindGrid("S", "");
+    }
+
+    private void cvDates_ServerValidate(object source, System.Web.UI.WebControls.ServerValidateEventArgs args)
+    {
+      args.IsValid = isDateRange(cbInsertDate, edInsertDateFrom, edInsertDateTo) && isDateRange(cbAssignmentDate, edAssignmentDateFrom, edAssignmentDateTo)
+        && isDateRange(cbCloseDate, edCloseDateFrom, edCloseDateTo) && isDateRange(cbExpiryDate, edExpiryDateFrom, edExpiryDateTo);
+    }
+
+    // A chosen range reads its From date, and "W" its To date too, as dd/mm/yyyy.
+    private bool isDateRange(DropDownList ARange, TextBox AFrom, TextBox ATo)
+    {
+      return ARange.SelectedItem.Value == "" || (System.Text.RegularExpressions.Regex.IsMatch(AFrom.Text, "^\\d{2}/\\d{2}/\\d{4}$")
+        && (ARange.SelectedItem.Value != "W" || System.Text.RegularExpressions.Regex.IsMatch(ATo.Text, "^\\d{2}/\\d{2}/\\d{4}$")));
     }
 
     private void btCreate_Click(object sender, System.EventArgs e)
@@ -622,8 +638,8 @@ namespace BugBye
       // Date text is expected as dd/mm/yyyy and is rearranged into the yyyymmdd form used by the
       // stored dates. For example "DD/MM/YYYY" becomes "YYYYMMDD000000", and the upper bound of a
       // "W" range gets "999999" so that the whole end day is included. Text shorter than 10
-      // characters makes Substring throw. "A" and "B" read only the From box, and "W" reads both
-      // From and To.
+      // characters is refused by cvDates before it is stored. "A" and "B" read only the From box, and
+      // "W" reads both From and To.
       if (stJobSearchField.InsertDateRangeType != "") 
       {
         if (stJobSearchField.InsertDateRangeType == "A")

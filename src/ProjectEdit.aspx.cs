@@ -501,9 +501,6 @@ namespace BugBye
 
 						// commit transaction
 						ATransaction.Commit();
-
-						// switch to ProjectsList
-						Server.Transfer("ProjectsList.aspx");
 					}
 					catch
 					{
@@ -512,6 +509,9 @@ namespace BugBye
 						ATransaction.Rollback();
 						throw;
 					}
+
+					// switch to ProjectsList
+					Server.Transfer("ProjectsList.aspx");
 				}
 				finally
 				{

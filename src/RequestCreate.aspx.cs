@@ -114,14 +114,15 @@ namespace BugBye
 							
 							if (numReq == DBNull.Value) newRequestId = 1; else newRequestId = Int32.Parse(numReq.ToString()) + 1; 
 
-							cmData.CommandText = "INSERT INTO bb_request (requestid, title, description, insertuserid, projectid, areaid, jobtypeid, progrid) VALUES (" + newRequestId + ", '" + edTitle.Text.Replace("'","''") + "', '" + edDescription.Text.Replace("'","''") + "', '" + stUser.UserID.Replace("'","''") + "', " + cbProject.SelectedItem.Value + ", " + cbArea.SelectedItem.Value + ", '" + cbJobType.SelectedItem.Value + "', 1)";
+							cmData.CommandText = "INSERT INTO bb_request (requestid, title, description, insertuserid, projectid, areaid, jobtypeid, progrid, priorityid) VALUES (" + newRequestId + ", '" + edTitle.Text.Replace("'","''") + "', '" + edDescription.Text.Replace("'","''") + "', '" + stUser.UserID.Replace("'","''") + "', " + cbProject.SelectedItem.Value + ", " + cbArea.SelectedItem.Value + ", '" + cbJobType.SelectedItem.Value + "', 1, ?)";
+							cmData.Parameters.Add(new OleDbParameter("@priorityid", cbPriority.SelectedItem.Value));
 							cmData.ExecuteNonQuery();
+							cmData.Parameters.Clear();
 							
 							cmData.CommandText = "INSERT INTO bb_requesthistory (requestid, progrid, notes, insertuserid, insertdate, requeststatusid) VALUES (" + newRequestId + ", 1, '', '" + stUser.UserID.Replace("'","''") + "', '" + DateTime.Now.ToString("yyyyMMddHHmmss") + "', 1)";
 							cmData.ExecuteNonQuery();
 
 							dbTransaction.Commit();
-							Server.Transfer("RequestsList.aspx");
 						}
 						finally
 						{
@@ -133,10 +134,10 @@ namespace BugBye
 						dbTransaction.Rollback();
 						throw;
 					}
+					Server.Transfer("RequestsList.aspx");
 				}
 				finally
 				{
-					Application.UnLock();
 					dbConn.Close();
 				}
 			}
@@ -200,6 +201,9 @@ namespace BugBye
 			OleDbDataReader dtrReader;
 			string sqlQuery;
 
+			// A user with no project has no areas to choose
+			if (cbProject.SelectedItem == null)
+				return;
 			sqlQuery = "SELECT areaid, name FROM bb_area WHERE projectid = " + cbProject.SelectedItem.Value;
 			dtrReader = TGeneral.getReader(sqlQuery, ref dbConn);
 			try

@@ -143,14 +143,14 @@ namespace BugBye
 					daData.InsertCommand.ExecuteNonQuery();
 
 					dbTR.Commit();
-
-					Server.Transfer("RequestsList.aspx");
 				} 
 				catch (Exception E)
 				{
 					dbTR.Rollback();
 					throw(E);
 				}
+
+				Server.Transfer("RequestsList.aspx");
 			}
 			finally 
 			{
@@ -163,7 +163,8 @@ namespace BugBye
 			if (!Page.IsValid) { TGeneral.registerErrorScript(Page); return; }
 
 			TGeneral.dbOpenConnection(ref dbConn);
-
+			// Use global lock to get a correct assignment of the job key
+			Application.Lock();
 			try 
 			{
 				System.Data.OleDb.OleDbTransaction dbTR = dbConn.BeginTransaction();
@@ -185,14 +186,14 @@ namespace BugBye
 
 					daData.InsertCommand.CommandText =
 						"INSERT INTO bb_job (jobid, title, description, projectid, areaid, statusid, jobtypeid, priorityid, insertuserid, insertnote, insertdate, owneruserid, ownernote, assigneduserid, expirydate, assignmentdate, closedate, closenote, requestid) " +
-						"SELECT " + intJobID.ToString() + ", r.title, r.description, r.projectid, r.areaid, 1, r.jobtypeid, 3, '" +	stUser.UserID.Replace("'", "''") + "', '', '" + DateTime.Now.ToString("yyyyMMddHHmmss") + "', '', '', '', null, null, null, null, "  + ViewState["REQUESTID"].ToString() +
+						"SELECT " + intJobID.ToString() + ", r.title, r.description, r.projectid, r.areaid, 1, r.jobtypeid, r.priorityid, '" +	stUser.UserID.Replace("'", "''") + "', '', '" + DateTime.Now.ToString("yyyyMMddHHmmss") + "', '', '', '', null, null, null, null, "  + ViewState["REQUESTID"].ToString() +
 						" FROM bb_request r, bb_requesthistory h WHERE r.requestid = "  + ViewState["REQUESTID"].ToString() + " AND r.requestid = h.requestid AND h.progrid = (SELECT MAX(progrid) FROM bb_requesthistory h WHERE requestid = " + ViewState["REQUESTID"].ToString() + ")";
 
 					daData.InsertCommand.ExecuteNonQuery();
 
 					daData.InsertCommand.CommandText = 				
 						"INSERT INTO bb_jobhistory (jobid, historyid, owneruserid, assigneduserid, statusid, priorityid, assignmentdate, changedate) " + 
-						"VALUES (" + intJobID.ToString() + ", 1, '', '', 1, 3, '', '" +	DateTime.Now.ToString("yyyyMMddHHmmss") + "')";
+						"VALUES (" + intJobID.ToString() + ", 1, '', '', 1, (SELECT priorityid FROM bb_job WHERE jobid = " + intJobID.ToString() + "), '', '" +	DateTime.Now.ToString("yyyyMMddHHmmss") + "')";
 
 
 					daData.InsertCommand.ExecuteNonQuery();
@@ -214,17 +215,18 @@ namespace BugBye
 					daData.UpdateCommand.ExecuteNonQuery();
 
 					dbTR.Commit();
-
-					Server.Transfer("RequestsList.aspx");
 				} 
 				catch (Exception E)
 				{
 					dbTR.Rollback();
 					throw(E);
 				}
+
+				Server.Transfer("RequestsList.aspx");
 			}
 			finally 
 			{
+				Application.UnLock();
 				dbConn.Close();
 			}
 		}
@@ -261,13 +263,13 @@ namespace BugBye
 					daData.UpdateCommand.ExecuteNonQuery();
 
 					dbTR.Commit();
-					Server.Transfer("RequestsList.aspx");
 				} 
 				catch
 				{
 					dbTR.Rollback();
 					throw;
 				}
+				Server.Transfer("RequestsList.aspx");
 			}
 			finally 
 			{
@@ -294,13 +296,13 @@ namespace BugBye
 					daData.UpdateCommand.ExecuteNonQuery();
 
 					dbTR.Commit();
-					Server.Transfer("RequestsList.aspx");
 				} 
 				catch
 				{
 					dbTR.Rollback();
 					throw;
 				}
+				Server.Transfer("RequestsList.aspx");
 			}
 			finally 
 			{
@@ -330,8 +332,8 @@ namespace BugBye
 					dr.Read();
 					lbProject.Text = dr["PROJECTNAME"].ToString();
 					lbArea.Text = dr["AREANAME"].ToString();
-					lbTitle.Text = dr["TITLE"].ToString();
-					lbDescription.Text = dr["DESCRIPTION"].ToString();
+					lbTitle.Text = Server.HtmlEncode(dr["TITLE"].ToString());
+					lbDescription.Text = Server.HtmlEncode(dr["DESCRIPTION"].ToString());
 					lbJobType.Text = dr["JOBTYPEDESCR"].ToString();
 				
 					if (dr["RIGHTID"].ToString() == "0")

@@ -121,7 +121,7 @@ namespace BugBye
 			// Request data
 			pdf.AddField("Project: " + lbProject.Text, false);
 			pdf.AddField("Area: " + lbArea.Text, false);
-			pdf.AddField("Description: " + lbDescription.Text.Replace("<br>", "\n"), false);
+			pdf.AddField("Description: " + Server.HtmlDecode(lbDescription.Text.Replace("<br>", "\n")), false);
 			pdf.AddField("Status: " + lbStatus.Text, false);
 			pdf.AddField("Job Type: " + lbJobType.Text, false);
 
@@ -149,8 +149,8 @@ namespace BugBye
 				// Show data needed
 				lbProject.Text = dr["PROJECTNAME"].ToString();
 				lbArea.Text = dr["AREANAME"].ToString();
-				lbTitle.Text = dr["TITLE"].ToString();
-				lbDescription.Text = dr["DESCRIPTION"].ToString().Replace("\n", "<br>");
+				lbTitle.Text = Server.HtmlEncode(dr["TITLE"].ToString());
+				lbDescription.Text = Server.HtmlEncode(dr["DESCRIPTION"].ToString()).Replace("\n", "<br>");
 				lbJobType.Text = dr["JOBTYPEDESCR"].ToString();
 				lbStatus.Text = dr["STATUS"].ToString();
 				setButton(dr["REQUESTSTATUSID"].ToString(), dr["RIGHTID"].ToString());

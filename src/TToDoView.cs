@@ -121,9 +121,9 @@ namespace BugBye
 				odrReader.Read();
 				lbProject.Text = odrReader["PROJECTNAME"].ToString();
 				lbArea.Text = odrReader["AREANAME"].ToString();
-				lbTitle.Text = odrReader["TITLE"].ToString();
+				lbTitle.Text = Server.HtmlEncode(odrReader["TITLE"].ToString());
 				
-				lbDescription.Text = odrReader["DESCRIPTION"].ToString().Replace("\n", "<br>");
+				lbDescription.Text = Server.HtmlEncode(odrReader["DESCRIPTION"].ToString()).Replace("\n", "<br>");
 
 				lbCreatedOn.Text = TGeneral.formatDate(odrReader["CREATIONDATE"].ToString(), true);
 				if (odrReader["CLOSEDATE"] != DBNull.Value && odrReader["CLOSEDATE"].ToString() != "")

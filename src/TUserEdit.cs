@@ -146,8 +146,9 @@ namespace BugBye
 					if (ViewState["DBFUNCTION"].ToString() == "E")
 					{
 						TCipher tcString = new TCipher("CIPHER_KEY_PLACEHOLDER");
+						// The password boxes come empty: the password changes only when a new one is typed.
 						sqSql = "UPDATE bb_user " +
-								"SET pwd = '" + tcString.EncryptData(edPassword.Text).Replace("'", "''") + "', " +
+								"SET " + (edPassword.Text == "" ? "" : "pwd = '" + tcString.EncryptData(edPassword.Text).Replace("'", "''") + "', ") +
 								"	name = '" + edName.Text.Replace("'", "''") + "', " +
 								"	email = '" + edEmail.Text.Replace("'", "''") + "', " +
 								"	administrator = '" + sqAdministrator + "' ";
@@ -244,8 +245,6 @@ namespace BugBye
 					}
 					daData.InsertCommand.CommandText = sqSql;
 					daData.InsertCommand.ExecuteNonQuery();
-					edPassword.Attributes["Value"] = edPassword.Text;
-					edConfirmPassword.Attributes["Value"] = edPassword.Text;
 					// Back to users list
 					if (ViewState["FROM"].ToString() == "UL")
 						Server.Transfer("UsersList.aspx");
@@ -284,14 +283,14 @@ namespace BugBye
 					daData.DeleteCommand.ExecuteNonQuery();
 					
 					dbTrans.Commit();
-					// Back to users list
-					Server.Transfer("UsersList.aspx");
 				}
 				catch
 				{
 					dbTrans.Rollback();
 					throw;
 				}
+				// Back to users list
+				Server.Transfer("UsersList.aspx");
 			}
 			finally
 			{
@@ -312,7 +311,6 @@ namespace BugBye
 			OleDbDataReader odrReader;
 			
 			sqUserID = ViewState["USERID"].ToString();
-			TCipher tcString = new TCipher("CIPHER_KEY_PLACEHOLDER");
 			
 			// Fill the fields
 			sqSql = "SELECT * FROM bb_user WHERE userid = '" + sqUserID.Replace("'","''") + "'";
@@ -322,8 +320,6 @@ namespace BugBye
 				odrReader.Read();
 				lbUserID.Text = odrReader["USERID"].ToString();
 				edName.Text = odrReader["NAME"].ToString();
-				edPassword.Attributes.Add("Value", tcString.DecryptData(odrReader["PWD"].ToString()));
-				edConfirmPassword.Attributes.Add("Value", tcString.DecryptData(odrReader["PWD"].ToString()));
 				if (odrReader["EMAIL"] == DBNull.Value || odrReader["EMAIL"].ToString() == "")
 					edEmail.Text = "";
 				else

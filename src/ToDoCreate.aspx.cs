@@ -166,6 +166,9 @@ namespace BugBye
 		{
 			OleDbDataReader rAreas;
 			
+			// A user with no project has no areas to choose
+			if (cbProject.SelectedItem == null)
+				return;
 			string sQuery="SELECT areaid, name FROM bb_area WHERE projectid = " + int.Parse(cbProject.SelectedItem.Value).ToString();
 			rAreas=TGeneral.getReader(sQuery, ref dbConn);
 			try

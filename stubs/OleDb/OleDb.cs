@@ -51,11 +51,10 @@ namespace System.Data.OleDb
 
 		public override void Commit() { Inner.Commit(); End(); }
 
-		// Server.Transfer after Commit ends the request inside the pages' catch { Rollback(); throw; }:
-		// a transaction already ended is left as it is.
+		// As OleDb's: a transaction already committed or rolled back can't be rolled back.
 		public override void Rollback()
 		{
-			if (FDone) return;
+			if (FDone) throw new InvalidOperationException("This OleDbTransaction has completed; it is no longer usable.");
 			Inner.Rollback();
 			End();
 		}
