@@ -68,8 +68,8 @@ namespace BugBye
 
 			foreach (Root.Reports.Page p in FPDF.enum_Page)
 			{
-				//page number
-				p.AddRightMM(185, 280, new Root.Reports.RepString(FFontPropBody, p.iPageNo.ToString() + " / " + FPDF.iPageCount.ToString()));
+				//page number, under the body of the page
+				p.AddRightMM(185, PDFDetail.PAGEHEIGHT + PDFDetail.VERTICALMARGIN, new Root.Reports.RepString(FFontPropBody, p.iPageNo.ToString() + " / " + FPDF.iPageCount.ToString()));
 			}
 		}
 
@@ -80,14 +80,14 @@ namespace BugBye
 			{
 				//if it's the first page has to leave space for the title
 				FPDF.page_Cur.AddCenteredMM(PDFDetail.VERTICALMARGIN + FFontPropTitle.rLineFeedMM, new Root.Reports.RepString(FFontPropTitle, FReportTitle));
-				Root.Reports.StaticContainer scBody = new Root.Reports.StaticContainerMM(PDFDetail.PAGEWIDTH, PDFDetail.PAGEHEIGHT - FFontPropTitle.rLineFeedMM - PDFDetail.VERTICALMARGIN);
+				Root.Reports.StaticContainer scBody = new Root.Reports.StaticContainerMM(PDFDetail.PAGEWIDTH, PDFDetail.PAGEHEIGHT - FFontPropTitle.rLineFeedMM - PDFDetail.VERTICALMARGIN - FFontPropBody.rLineFeedMM - PDFDetail.DATEMARGIN);
 				FPage.AddMM(PDFDetail.HORIZONTALMARGIN, PDFDetail.VERTICALMARGIN + FFontPropTitle.rLineFeedMM + PDFDetail.VERTICALMARGIN, scBody);
 				ea.flm.SetContainer(scBody);
 			}
 			else
 			{
 				//it's not the first page
-				Root.Reports.StaticContainer scBody = new Root.Reports.StaticContainerMM(PDFDetail.PAGEWIDTH, PDFDetail.PAGEHEIGHT);
+				Root.Reports.StaticContainer scBody = new Root.Reports.StaticContainerMM(PDFDetail.PAGEWIDTH, PDFDetail.PAGEHEIGHT - FFontPropBody.rLineFeedMM - PDFDetail.DATEMARGIN);
 				FPage.AddMM(PDFDetail.HORIZONTALMARGIN, PDFDetail.VERTICALMARGIN, scBody);
 				ea.flm.SetContainer(scBody);
 			}

@@ -84,7 +84,7 @@ namespace BugBye
 						rCol = (TColDef) ACols[ii];
 
 						//printing dates in a nice format
-						if (rCol.IsDate)
+						if (rCol.IsDate && ATable.Rows[i][rCol.ColField].ToString().Length >= 8)
 						{
 							//ex.: 17 MAY 2004 -> shows only the date as parameter YYYYMMDD	
 							tlmTLM.Add(ii , new Root.Reports.RepString(FFontPropBody, new DateTime(Convert.ToInt32(ATable.Rows[i][rCol.ColField].ToString().Substring(0, 4)), Convert.ToInt32(ATable.Rows[i][rCol.ColField].ToString().Substring(4, 2)), Convert.ToInt32(ATable.Rows[i][rCol.ColField].ToString().Substring(6, 2))).ToString("dd MMMM yyyy").ToUpper()));
@@ -107,7 +107,7 @@ namespace BugBye
 			foreach (Root.Reports.Page p in FPDF.enum_Page)
 			{
 				//printing date and time
-				p.AddLT_MM(PDFList.VERTICALMARGIN, PDFList.PAGEHEIGHT + PDFList.DATEMARGIN, new Root.Reports.RepString(FFontPropBody, DateTime.Now.ToString("dd - MMM - yyyy").ToUpper() + "  " + DateTime.Now.ToString("hh:mm:ss")));
+				p.AddLT_MM(PDFList.VERTICALMARGIN, PDFList.PAGEHEIGHT + PDFList.DATEMARGIN, new Root.Reports.RepString(FFontPropBody, DateTime.Now.ToString("dd - MMM - yyyy").ToUpper() + "  " + DateTime.Now.ToString("HH:mm:ss")));
 				//page number
 				p.AddRT_MM(PDFList.PAGEWIDTH, PDFList.PAGEHEIGHT + PDFList.DATEMARGIN, new Root.Reports.RepString(FFontPropBody, "Page " + p.iPageNo.ToString() + " of " + FPDF.iPageCount.ToString()));
 			}

@@ -479,7 +479,7 @@ namespace BugBye
 									// The tables are emptied because dsData is reused, and Fill
 									// would otherwise add rows to the ones already there on a
 									// later save.
-									dsData.Tables["PROJECTBEFORE"].Clear();
+									dsData.Tables["AREASLIST"].Clear();
 								}
 							}
 							finally
@@ -489,7 +489,7 @@ namespace BugBye
 						}
 						finally
 						{
-							dsData.Tables["AREASLIST"].Clear();
+							dsData.Tables["PROJECTBEFORE"].Clear();
 						}
 
 						// delete AreaID = 0
@@ -608,13 +608,16 @@ namespace BugBye
 				// get areas
 				daData.SelectCommand.CommandText = 
 					"SELECT areaid, name FROM bb_area WHERE projectid = " + 
-					ViewState["PROJECTID"];
+					ViewState["PROJECTID"] + " ORDER BY areaid";
 				daData.Fill(dsData, "AREASLIST");
 				lxArea.DataBind();
 				try
 				{
-					// look for more recent areaid
-					ViewState["MAXAREAID"] = int.Parse(dsData.Tables["AREASLIST"].Rows[dsData.Tables["AREASLIST"].Rows.Count-1]["AREAID"].ToString()) + 1;
+					// look for more recent areaid, the last in areaid order
+					if (dsData.Tables["AREASLIST"].Rows.Count == 0)
+						ViewState["MAXAREAID"] = 0;
+					else
+						ViewState["MAXAREAID"] = int.Parse(dsData.Tables["AREASLIST"].Rows[dsData.Tables["AREASLIST"].Rows.Count-1]["AREAID"].ToString()) + 1;
 
 					// register fields
 					ADate = dsData.Tables["PROJECTDETAILS"].Rows[0]["CREATIONDATE"].ToString();

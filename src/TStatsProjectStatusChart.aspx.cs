@@ -55,8 +55,8 @@ namespace BugBye
 		int idImgW, idImgH, idLabels, idLabelProject;
 		double dbJpgY, dbAngle;
 		Rectangle rect;
-		Bitmap jpg;
-		Graphics image;
+		Bitmap jpg = null;
+		Graphics image = null;
 		SolidBrush brArial = new SolidBrush(Color.Black);   
 		SolidBrush brShapevar;
 		ArrayList arBrushes = new ArrayList();		
@@ -131,11 +131,17 @@ namespace BugBye
 			}
 			Response.ContentType = "image/jpeg";		   
 			jpg.Save(Response.OutputStream, ImageFormat.Jpeg);
-			image.Dispose();
-			jpg.Dispose();
 		}
 		finally
 		{
+			// The drawing objects are released whether or not the drawing succeeded.
+			if (image != null) image.Dispose();
+			if (jpg != null) jpg.Dispose();
+			foreach (SolidBrush brBrush in arBrushes) brBrush.Dispose();
+			brArial.Dispose();
+			strPosition.Dispose();
+			fnArial.Dispose();
+			fnProject.Dispose();
 			// The session table is dropped even when drawing fails, so reloading the image without
 			// pressing Show again finds no table.
 			this.Session.Remove("TBSTATSPROJECT");
