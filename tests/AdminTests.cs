@@ -43,7 +43,7 @@ public class AdminTests
 
 		vList = Users(vBrowser, vGone);
 		WebPage vEdit = vBrowser.Post(vList, new(), Browser.Link(vList, vGone, "Edit"));
-		vBrowser.Post(vEdit, new(), "btDelete");
+		Assert.Contains("<title>Users</title>", vBrowser.Post(vEdit, new(), "btDelete").Html);
 		Assert.Null(Db.Scalar("SELECT name FROM bb_user WHERE userid = ?", vGone));
 		Assert.Null(Db.Scalar("SELECT rightid FROM bb_userproject WHERE userid = ?", vGone));
 		Assert.Equal("1", Db.Scalar("SELECT statusid FROM bb_job WHERE jobid = ?", vJob));
@@ -57,10 +57,12 @@ public class AdminTests
 		Browser vBrowser = Browser.LogIn(vUser, "pw");
 		WebPage vEdit = vBrowser.Get("UserEdit.aspx");
 		Assert.Contains(vUser, vEdit.Html);
+		Assert.DoesNotMatch("(?i)value=\"pw\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btBack\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btDelete\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"chAdministrator\"", vEdit.Html);
 		vEdit = vBrowser.Post(vEdit, new() { ["edPassword"] = "pw2", ["edConfirmPassword"] = "pw2" }, "btSave");
+		Assert.DoesNotMatch("(?i)value=\"pw2\"", vEdit.Html);
 		vBrowser.Post(vEdit, new() { ["edName"] = "Renamed self" }, "btSave");
 		Assert.Equal("Renamed self", Db.Scalar("SELECT name FROM bb_user WHERE userid = ?", vUser));
 		Browser.LogIn(vUser, "pw2");

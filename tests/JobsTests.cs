@@ -38,6 +38,8 @@ public class JobsTests
 		vPage = Search(vBrowser, new() { ["edTitle"] = "Paged job", ["cbInsertDate"] = "B", ["edInsertDateFrom"] = DateTime.Now.ToString("dd/MM/yyyy") });
 		Assert.Contains("Paged job 12", vPage.Html);
 		Assert.DoesNotContain("Paged job 01", vPage.Html);
+		vPage = Search(vBrowser, new() { ["edTitle"] = "Paged job", ["cbInsertDate"] = "A", ["edInsertDateFrom"] = "1/1/2026" });
+		Assert.Contains("alert('A date range needs its dates as dd/mm/yyyy", vPage.Html);
 
 		vPage = Search(vBrowser, new() { ["edTitle"] = "Sorted" });
 		string vTitleSort = Regex.Match(vPage.Html, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">Title<").Groups[1].Value;
@@ -81,6 +83,28 @@ public class JobsTests
 
 		vPage = vBrowser.Post(vCreate, new() { ["edTitle"] = "Open job", ["edDescription"] = "Later", ["cbUserID"] = "" }, "btSaveList");
 		Assert.Equal("1", Db.Scalar("SELECT statusid FROM bb_job WHERE title = 'Open job' AND projectid = ?", vProject));
+
+		// A user chosen in a managed project is not assigned once the job moves to a project the user only develops.
+		int vDeveloped = Db.Project("Developed project", vManager, "1");
+		vCreate = vBrowser.Post(vBrowser.Post(Search(vBrowser, new()), new(), "btCreate"), new() { ["cbProject"] = vProject.ToString() }, "cbProject|");
+		vPage = vBrowser.Post(vCreate, new() { ["cbUserID"] = vWanted, ["cbProject"] = vDeveloped.ToString() }, "cbProject|");
+		Assert.DoesNotContain("name=\"cbUserID\"", vPage.Html);
+		vBrowser.Post(vPage, new() { ["edTitle"] = "Moved job", ["edDescription"] = "Later" }, "btSaveList");
+		Assert.Equal("1", Db.Scalar("SELECT statusid FROM bb_job WHERE title = 'Moved job' AND projectid = ?", vDeveloped));
+	}
+
+	[Fact]
+	public void SimultaneousCreatesEachGetTheirJob()
+	{
+		string vManager = Db.User("CMGR");
+		int vProject = Db.Project("Simultaneous project", vManager, "0");
+		var vForms = Enumerable.Range(0, 8).Select(i => { Browser vBrowser = Browser.LogIn(vManager, "pw"); return (vBrowser, vBrowser.Post(Search(vBrowser, new()), new(), "btCreate")); }).ToList();
+		var vPages = new WebPage[vForms.Count];
+		var vThreads = vForms.Select((f, i) => new Thread(() => vPages[i] = f.Item1.Post(f.Item2, new() { ["edTitle"] = "Simultaneous " + i, ["edDescription"] = "x", ["cbUserID"] = vManager }, "btSaveList"))).ToList();
+		vThreads.ForEach(t => t.Start());
+		vThreads.ForEach(t => t.Join());
+		Assert.All(vPages, p => Assert.Contains("grJob", p.Html));
+		Assert.Equal(8L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_job WHERE projectid = ?", vProject)));
 	}
 
 	[Fact]
@@ -93,6 +117,8 @@ public class JobsTests
 		Assert.DoesNotContain("name=\"cbUserID\"", vCreate.Html);
 		WebPage vPage = vBrowser.Post(vCreate, new() { ["edTitle"] = "", ["edDescription"] = "No title" }, "btSaveList");
 		Assert.Contains("alert('The title is required", vPage.Html);
+		vPage = vBrowser.Post(vCreate, new() { ["edTitle"] = "Short date", ["edDescription"] = "x", ["edExpiryDate"] = "1/1/2027" }, "btSaveList");
+		Assert.Contains("alert('The expiry date must be dd/mm/yyyy", vPage.Html);
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_job WHERE projectid = ?", vProject)));
 	}
 
@@ -105,7 +131,7 @@ public class JobsTests
 		Browser vBrowser = Browser.LogIn(vManager, "pw");
 
 		WebPage vEdit = OpenJob(vBrowser, vJob, "Edit");
-		vBrowser.Post(vEdit, new() { ["cbStatus"] = "2", ["cbUserID"] = vSecond }, "btSave");
+		Assert.Contains("grJob", vBrowser.Post(vEdit, new() { ["cbStatus"] = "2", ["cbUserID"] = vSecond }, "btSave").Html);
 		Assert.Equal(vSecond, Db.Scalar("SELECT assigneduserid FROM bb_job WHERE jobid = ?", vJob));
 		Assert.Contains(Mail.To(vSecond.ToLower() + "@example.com"), m => m.Contains("Job assigned"));
 		Assert.Contains(Mail.To(vFirst.ToLower() + "@example.com"), m => m.Contains("no longer assigned"));
@@ -165,6 +191,13 @@ public class JobsTests
 		WebPage vPdf = vBrowser.Post(vView, new(), "btPrint");
 		Assert.Equal("application/pdf", vPdf.ContentType);
 		Assert.StartsWith("%PDF", vPdf.Html);
+
+		// A user who lost the project meanwhile still sees the job, without Edit.
+		WebPage vList = Search(vBrowser, new() { ["edTitle"] = "" });
+		Db.Run("DELETE FROM bb_userproject WHERE userid = ?", vUser);
+		vView = vBrowser.Post(vList, new(), Browser.Link(vList, vJob.ToString(), "View"));
+		Assert.Contains("Job Properties - ID # " + vJob, vView.Html);
+		Assert.DoesNotContain("id=\"btEdit\"", vView.Html);
 	}
 
 	[Fact]

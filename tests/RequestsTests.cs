@@ -13,7 +13,7 @@ public class RequestsTests
 	{
 		WebPage vCreate = ABrowser.Post(ABrowser.Get("RequestsList.aspx"), new(), "btCreate");
 		if (AProjectID != 0) vCreate = ABrowser.Post(vCreate, new() { ["cbProject"] = AProjectID.ToString() }, "cbProject|");
-		WebPage vPage = ABrowser.Post(vCreate, new() { ["edTitle"] = ATitle, ["edDescription"] = "Please" }, "btSubmit");
+		WebPage vPage = ABrowser.Post(vCreate, new() { ["edTitle"] = ATitle, ["edDescription"] = "Please < now", ["cbPriority"] = "1" }, "btSubmit");
 		Assert.Contains("<title>Requests</title>", vPage.Html);
 		return Convert.ToInt32(Db.Scalar("SELECT requestid FROM bb_request WHERE title = ?", ATitle));
 	}
@@ -39,6 +39,7 @@ public class RequestsTests
 		Assert.Contains("id=\"btAccept\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btSubmit\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btDelete\"", vEdit.Html);
+		Assert.Contains("Please &lt; now", vEdit.Html);
 		Assert.Contains("alert('The reason is required", vBrowser.Post(vEdit, new() { ["edReason"] = "" }, "btAccept").Html);
 
 		vList = vBrowser.Post(vEdit, new() { ["edReason"] = "Good idea" }, "btAccept");
@@ -46,6 +47,7 @@ public class RequestsTests
 		Assert.Contains(new KeyValuePair<string, string>("cbProject", vProject.ToString()), Browser.Fields(vList.Html));
 		Assert.DoesNotContain("id=\"btCreate\"", vList.Html);
 		Assert.Equal(vRequest, Convert.ToInt32(Db.Scalar("SELECT requestid FROM bb_job WHERE title = ?", vTitle)));
+		Assert.Equal("1", Db.Scalar("SELECT priorityid FROM bb_job WHERE title = ?", vTitle));
 		Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_jobhistory h, bb_job j WHERE h.jobid = j.jobid AND j.requestid = ?", vRequest)));
 
 		int vJob = Convert.ToInt32(Db.Scalar("SELECT jobid FROM bb_job WHERE requestid = ?", vRequest));
@@ -67,7 +69,7 @@ public class RequestsTests
 
 		Browser vBrowser = Browser.LogIn(vManager, "pw");
 		WebPage vList = List(vBrowser, "0");
-		vBrowser.Post(vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit")), new() { ["edReason"] = "No" }, "btReject");
+		Assert.Contains("<title>Requests</title>", vBrowser.Post(vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit")), new() { ["edReason"] = "No" }, "btReject").Html);
 		Assert.Equal("3", Status(vRequest));
 
 		vList = List(vRequesterBrowser, "1, 3");
@@ -76,16 +78,28 @@ public class RequestsTests
 		WebPage vEdit = vRequesterBrowser.Post(vView, new(), "btEdit");
 		Assert.Contains("id=\"btSubmit\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btAccept\"", vEdit.Html);
-		vRequesterBrowser.Post(vEdit, new() { ["edReason"] = "Please reconsider" }, "btSubmit");
+		Assert.Contains("<title>Requests</title>", vRequesterBrowser.Post(vEdit, new() { ["edReason"] = "Please reconsider" }, "btSubmit").Html);
 		Assert.Equal("1", Status(vRequest));
 
 		vList = List(vBrowser, "0");
 		vBrowser.Post(vBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit")), new() { ["edReason"] = "Still no" }, "btReject");
 		vList = List(vRequesterBrowser, "1, 3");
 		vEdit = vRequesterBrowser.Post(vList, new(), Browser.Link(vList, vRequest.ToString(), "Edit"));
-		vRequesterBrowser.Post(vEdit, new(), "btDelete");
+		Assert.Contains("<title>Requests</title>", vRequesterBrowser.Post(vEdit, new(), "btDelete").Html);
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_request WHERE requestid = ?", vRequest)));
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_requesthistory WHERE requestid = ?", vRequest)));
+	}
+
+	[Fact]
+	public void SubmitAsksForAProjectTheUserLostMeanwhile()
+	{
+		string vRequester = Db.User("RLOST");
+		Db.Project("Lost request project", vRequester, "3");
+		Browser vBrowser = Browser.LogIn(vRequester, "pw");
+		WebPage vList = vBrowser.Get("RequestsList.aspx");
+		Db.Run("DELETE FROM bb_userproject WHERE userid = ?", vRequester);
+		WebPage vCreate = vBrowser.Post(vList, new(), "btCreate");
+		Assert.Contains("alert('The project is required", vBrowser.Post(vCreate, new() { ["edTitle"] = "Lost", ["edDescription"] = "x" }, "btSubmit").Html);
 	}
 
 	[Fact]
@@ -106,7 +120,8 @@ public class RequestsTests
 		Assert.Contains(DateTime.Now.ToString("dd MMM yyyy").ToUpper(), vView.Html);
 		Assert.Contains("Submitted", vView.Html);
 		Assert.DoesNotContain("id=\"btEdit\"", vView.Html);
-		Assert.StartsWith("%PDF", vBrowser.Post(vView, new(), "btPrint").Html);
+		Assert.Contains("Please &lt; now", vView.Html);
+		Assert.Contains("(Description: Please < now) Tj", vBrowser.Post(vView, new(), "btPrint").PdfText());
 		vList = vBrowser.Post(vView, new(), "btBack");
 		Assert.Contains("value=\"" + vTitle + "\"", vList.Html);
 		Assert.NotNull(Browser.Link(vList, vRequest.ToString(), "View"));

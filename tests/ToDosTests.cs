@@ -20,13 +20,15 @@ public class ToDosTests
 
 		WebPage vList = List(vBrowser, "Call back");
 		WebPage vEdit = vBrowser.Post(vList, new(), Browser.Link(vList, vToDo.ToString(), "Edit"));
-		vList = vBrowser.Post(vEdit, new() { ["cbStatus"] = "2", ["edTitle"] = "Called back" }, "btSave");
+		vList = vBrowser.Post(vEdit, new() { ["cbStatus"] = "2", ["edTitle"] = "Called back < soon", ["edDescription"] = "Soon < later" }, "btSave");
 		Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), Db.Scalar("SELECT closedate FROM bb_todo WHERE todoid = ?", vToDo));
 		vList = List(vBrowser, "Called back");
 		Assert.Null(Browser.Link(vList, vToDo.ToString(), "Edit"));
 
 		WebPage vView = vBrowser.Post(vList, new(), Browser.Link(vList, vToDo.ToString(), "View"));
 		Assert.Contains(DateTime.Now.ToString("dd MMMM yyyy"), vView.Html);
+		Assert.Contains("Called back &lt; soon", vView.Html);
+		Assert.Contains("Soon &lt; later", vView.Html);
 		Assert.DoesNotContain("id=\"btEdit\"", vView.Html);
 		Assert.Contains("value=\"Called back\"", vBrowser.Post(vView, new(), "btBack").Html);
 		Assert.StartsWith("%PDF", vBrowser.Post(vList, new(), "btPrint").Html);
@@ -38,6 +40,21 @@ public class ToDosTests
 		vEdit = vBrowser.Post(vView, new(), "btEdit");
 		vBrowser.Post(vEdit, new(), "btDelete|");
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_todo WHERE todoid = ?", vToDo)));
+	}
+
+	[Fact]
+	public void CreateAsksForAProjectAndAnArea()
+	{
+		string vUser = Db.User("TDN");
+		Browser vBrowser = Browser.LogIn(vUser, "pw");
+		WebPage vCreate = vBrowser.Post(vBrowser.Get("ToDosList.aspx"), new(), "btCreate");
+		Assert.Contains("alert('The project is required", vBrowser.Post(vCreate, new() { ["edTitle"] = "Nowhere", ["edDescription"] = "x" }, "btSave").Html);
+
+		int vProject = Db.Project("Arealess project", vUser, "1");
+		Db.Run("DELETE FROM bb_area WHERE projectid = ?", vProject);
+		vCreate = vBrowser.Post(vBrowser.Get("ToDosList.aspx"), new(), "btCreate");
+		Assert.Contains("alert('The area is required", vBrowser.Post(vCreate, new() { ["edTitle"] = "Nowhere", ["edDescription"] = "x" }, "btSave").Html);
+		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_todo WHERE userid = ?", vUser)));
 	}
 
 	[Fact]
