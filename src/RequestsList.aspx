@@ -16,7 +16,7 @@
 <Columns>
  <asp:TemplateColumn><ItemTemplate> <asp:LinkButton runat="server" CommandName="lkView" Text="View" CommandArgument='<%# DataBinder.Eval(Container.DataItem, "requestid") %>' /> <asp:LinkButton runat="server" CommandName="lkEdit" Text="Edit" CommandArgument='<%# DataBinder.Eval(Container.DataItem, "requestid") %>' /> </ItemTemplate></asp:TemplateColumn>
  <asp:BoundColumn DataField="requestid" HeaderText="ID" SortExpression="r.requestid #" />
- <asp:BoundColumn DataField="title" HeaderText="Title" SortExpression="title #" />
+ <asp:TemplateColumn HeaderText="Title" SortExpression="title #"><ItemTemplate><%# Server.HtmlEncode(DataBinder.Eval(Container.DataItem, "title").ToString()) %></ItemTemplate></asp:TemplateColumn>
  <asp:BoundColumn DataField="project" HeaderText="Project" SortExpression="p.name #" />
  <asp:BoundColumn DataField="status" HeaderText="Status" SortExpression="s.description #" />
 </Columns>

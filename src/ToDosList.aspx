@@ -14,7 +14,7 @@
 <Columns>
  <asp:TemplateColumn><ItemTemplate> <asp:LinkButton runat="server" CommandName="lkView" Text="View" CommandArgument='<%# DataBinder.Eval(Container.DataItem, "todoid") %>' /> <asp:LinkButton runat="server" CommandName="lkEdit" Text="Edit" CommandArgument='<%# DataBinder.Eval(Container.DataItem, "todoid") %>' /> </ItemTemplate></asp:TemplateColumn>
  <asp:BoundColumn DataField="todoid" HeaderText="ID" SortExpression="t.todoid #" />
- <asp:BoundColumn DataField="title" HeaderText="Title" SortExpression="t.title #" />
+ <asp:TemplateColumn HeaderText="Title" SortExpression="t.title #"><ItemTemplate><%# Server.HtmlEncode(DataBinder.Eval(Container.DataItem, "title").ToString()) %></ItemTemplate></asp:TemplateColumn>
  <asp:BoundColumn DataField="project" HeaderText="Project" SortExpression="p.name #" />
  <asp:BoundColumn DataField="status" HeaderText="Status" SortExpression="s.description #" />
 </Columns>

@@ -24,6 +24,7 @@ public class ToDosTests
 		Assert.Equal(DateTime.Now.ToString("yyyyMMdd"), Db.Scalar("SELECT closedate FROM bb_todo WHERE todoid = ?", vToDo));
 		vList = List(vBrowser, "Called back");
 		Assert.Null(Browser.Link(vList, vToDo.ToString(), "Edit"));
+		Assert.Contains(">Called back &lt; soon<", vList.Html);
 
 		WebPage vView = vBrowser.Post(vList, new(), Browser.Link(vList, vToDo.ToString(), "View"));
 		Assert.Contains(DateTime.Now.ToString("dd MMMM yyyy"), vView.Html);
