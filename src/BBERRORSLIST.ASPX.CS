@@ -20,6 +20,7 @@ namespace BugBye
 		protected System.Web.UI.WebControls.TextBox edDateTo;
 		protected System.Web.UI.WebControls.TextBox edDateFrom;
 		protected System.Web.UI.WebControls.DropDownList cbDate;
+		protected System.Web.UI.WebControls.CustomValidator cvDates;
 
 		protected System.Data.OleDb.OleDbConnection dbConn;
 		protected System.Data.OleDb.OleDbDataAdapter daData;
@@ -90,6 +91,7 @@ namespace BugBye
 			this.dsData = new System.Data.DataSet();
 			((System.ComponentModel.ISupportInitialize)(this.dsData)).BeginInit();
 			this.btSearch.Click += new System.EventHandler(this.btSearch_Click);
+			this.cvDates.ServerValidate += new System.Web.UI.WebControls.ServerValidateEventHandler(this.cvDates_ServerValidate);
 			this.grError.ItemCommand += new System.Web.UI.WebControls.DataGridCommandEventHandler(this.grError_ItemCommand);
 			this.grError.PageIndexChanged += new System.Web.UI.WebControls.DataGridPageChangedEventHandler(this.grError_PageIndexChanged);
 			this.grError.SortCommand += new System.Web.UI.WebControls.DataGridSortCommandEventHandler(this.grError_SortCommand);
@@ -112,8 +114,14 @@ namespace BugBye
 
 		}
 	
+		private void cvDates_ServerValidate(object source, System.Web.UI.WebControls.ServerValidateEventArgs args)
+		{
+			args.IsValid = TGeneral.isDateRange(cbDate, edDateFrom, edDateTo);
+		}
+
 		private void btSearch_Click(object sender, System.EventArgs e)
 		{
+			if (!Page.IsValid) { TGeneral.registerErrorScript(Page); return; }
 			stErrorSearchField.DateRangeType = cbDate.SelectedItem.Value;
 			stErrorSearchField.DateFrom = edDateFrom.Text;
 			stErrorSearchField.DateTo = edDateTo.Text;

@@ -6,6 +6,7 @@
 <asp:DropDownList id="cbDate" runat="server"><asp:ListItem Value=""></asp:ListItem><asp:ListItem Value="A">After</asp:ListItem><asp:ListItem Value="B">Before</asp:ListItem><asp:ListItem Value="W">Within</asp:ListItem></asp:DropDownList>
 <asp:TextBox id="edDateFrom" runat="server" Columns="10" /><input type="button" value="..." onclick="window.open('Calendar.aspx?CONTROLNAME=forms[0].edDateFrom', 'calendar', 'width=260,height=240')">
 <asp:TextBox id="edDateTo" runat="server" Columns="10" /><input type="button" value="..." onclick="window.open('Calendar.aspx?CONTROLNAME=forms[0].edDateTo', 'calendar', 'width=260,height=240')">
+<asp:CustomValidator id="cvDates" runat="server" ErrorMessage="A date range needs its dates as dd/mm/yyyy" Display="None" />
 <asp:Button id="btSearch" runat="server" Text="Search" />
 <asp:DataGrid id="grError" runat="server" DataSource='<%# dsData %>' DataMember="ERRORSLIST" AutoGenerateColumns="false" AllowPaging="true" AllowCustomPaging="true" PageSize="10" AllowSorting="true">
 <PagerStyle Mode="NumericPages" />

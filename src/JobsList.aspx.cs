@@ -251,15 +251,8 @@ namespace BugBye
 
     private void cvDates_ServerValidate(object source, System.Web.UI.WebControls.ServerValidateEventArgs args)
     {
-      args.IsValid = isDateRange(cbInsertDate, edInsertDateFrom, edInsertDateTo) && isDateRange(cbAssignmentDate, edAssignmentDateFrom, edAssignmentDateTo)
-        && isDateRange(cbCloseDate, edCloseDateFrom, edCloseDateTo) && isDateRange(cbExpiryDate, edExpiryDateFrom, edExpiryDateTo);
-    }
-
-    // A chosen range reads its From date, and "W" its To date too, as dd/mm/yyyy.
-    private bool isDateRange(DropDownList ARange, TextBox AFrom, TextBox ATo)
-    {
-      return ARange.SelectedItem.Value == "" || (System.Text.RegularExpressions.Regex.IsMatch(AFrom.Text, "^\\d{2}/\\d{2}/\\d{4}$")
-        && (ARange.SelectedItem.Value != "W" || System.Text.RegularExpressions.Regex.IsMatch(ATo.Text, "^\\d{2}/\\d{2}/\\d{4}$")));
+      args.IsValid = TGeneral.isDateRange(cbInsertDate, edInsertDateFrom, edInsertDateTo) && TGeneral.isDateRange(cbAssignmentDate, edAssignmentDateFrom, edAssignmentDateTo)
+        && TGeneral.isDateRange(cbCloseDate, edCloseDateFrom, edCloseDateTo) && TGeneral.isDateRange(cbExpiryDate, edExpiryDateFrom, edExpiryDateTo);
     }
 
     private void btCreate_Click(object sender, System.EventArgs e)

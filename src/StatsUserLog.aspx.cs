@@ -77,6 +77,7 @@ namespace BugBye
 		
 		private void btShow_Click(object sender, System.EventArgs e)
 		{
+			if (!Page.IsValid) { TGeneral.registerErrorScript(Page); return; }
 			bindGrid("S", "");	
 		}
 		

@@ -116,6 +116,16 @@ namespace BugBye
 			return APath.Substring(APath.LastIndexOf('/') + 1);
 		}
 
+		/// <summary>
+		/// A chosen range (A after, B before, W within) reads its From date, and W its To date too, as
+		/// dd/mm/yyyy.
+		/// </summary>
+		public static bool isDateRange(System.Web.UI.WebControls.DropDownList ARange, System.Web.UI.WebControls.TextBox AFrom, System.Web.UI.WebControls.TextBox ATo)
+		{
+			return ARange.SelectedItem.Value == "" || (System.Text.RegularExpressions.Regex.IsMatch(AFrom.Text, "^\\d{2}/\\d{2}/\\d{4}$")
+				&& (ARange.SelectedItem.Value != "W" || System.Text.RegularExpressions.Regex.IsMatch(ATo.Text, "^\\d{2}/\\d{2}/\\d{4}$")));
+		}
+
 		public static string formatDate(string ADate, bool ALongFormat)
 		{
 			DateTime vDate = DateTime.ParseExact(ADate.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture);

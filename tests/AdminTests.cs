@@ -93,6 +93,7 @@ public class AdminTests
 		vList = vBrowser.Post(vView, new(), "btBack");
 		Assert.Contains("value=\"" + vToday + "\"", vList.Html);
 		Assert.NotNull(Browser.Link(vList, vErrorID.ToString(), "View"));
+		Assert.Contains("alert('A date range needs its dates as dd/mm/yyyy", vBrowser.Post(vList, new() { ["cbDate"] = "A", ["edDateFrom"] = "" }, "btSearch").Html);
 	}
 
 	[Fact]

@@ -88,5 +88,6 @@ public class StatsTests
 		Assert.Contains(vUser.ToLower() + "@example.com</td><td>3</td>", vBrowser.Post(vPage, new(), "btShow").Html);
 		Assert.Contains(vUser.ToLower() + "@example.com</td><td>2</td>", vBrowser.Post(vPage, new() { ["edDateFrom"] = "01/01/2021" }, "btShow").Html);
 		Assert.Contains(vUser.ToLower() + "@example.com</td><td>1</td>", vBrowser.Post(vPage, new() { ["edDateTo"] = "31/12/2020" }, "btShow").Html);
+		Assert.Contains("alert('The dates must be dd/mm/yyyy", vBrowser.Post(vPage, new() { ["edDateTo"] = "1/1/2021" }, "btShow").Html);
 	}
 }
