@@ -58,6 +58,7 @@ public class AdminTests
 		WebPage vEdit = vBrowser.Get("UserEdit.aspx");
 		Assert.Contains(vUser, vEdit.Html);
 		Assert.DoesNotMatch("(?i)value=\"pw\"", vEdit.Html);
+		Assert.Contains("alert('The two passwords differ", vBrowser.Post(vEdit, new() { ["edPassword"] = "pw3" }, "btSave").Html);
 		Assert.DoesNotContain("id=\"btBack\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"btDelete\"", vEdit.Html);
 		Assert.DoesNotContain("id=\"chAdministrator\"", vEdit.Html);
