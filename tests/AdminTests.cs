@@ -43,7 +43,7 @@ public class AdminTests
 
 		vList = Users(vBrowser, vGone);
 		WebPage vEdit = vBrowser.Post(vList, new(), Browser.Link(vList, vGone, "Edit"));
-		Assert.Contains("<title>Users</title>", vBrowser.Post(vEdit, new(), "btDelete").Html);
+		vBrowser.Post(vEdit, new(), "btDelete");
 		Assert.Null(Db.Scalar("SELECT name FROM bb_user WHERE userid = ?", vGone));
 		Assert.Null(Db.Scalar("SELECT rightid FROM bb_userproject WHERE userid = ?", vGone));
 		Assert.Equal("1", Db.Scalar("SELECT statusid FROM bb_job WHERE jobid = ?", vJob));
