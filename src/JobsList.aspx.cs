@@ -234,8 +234,6 @@ namespace BugBye
       stJobSearchField.InsertDateRangeType = cbInsertDate.SelectedItem.Value;
       stJobSearchField.InsertDateTo = edInsertDateTo.Text;
       stJobSearchField.InsertUser = cbUserInsertedBy.SelectedItem.Text;
-      String vUser =cbUserInsertedBy.SelectedItem.Text;
-      stJobSearchField.JobTypeID = vUser;
       stJobSearchField.JobTypeID = cbJobType.SelectedItem.Value;
       stJobSearchField.PriorityID = cbPriority.SelectedItem.Value;
       stJobSearchField.ProjectID = cbProject.SelectedItem.Value;
@@ -456,7 +454,7 @@ namespace BugBye
         // Cell 1 holds the job id. The public JobID property lets the target page read it after
         // Server.Transfer, because the transfer runs that page with this instance still as the
         // handler.
-        FJobID = ((TableCell)e.Item.Cells[1]).Text;
+        FJobID = e.Item.Cells[1].Text;
 
         if (e.CommandName == "lkView")
           Server.Transfer("JobView.aspx");
@@ -540,22 +538,22 @@ namespace BugBye
     /// </summary>
     private void bindGrid(string AFrom, string ASortField)
     {
-      OleDbDataReader choReader;
+      OleDbDataReader vReader;
       
       TGeneral.dbOpenConnection(ref dbConn);
       try
       {
         if (AFrom == "S" || AFrom == "B")
         {
-          choReader = TGeneral.getReader(getSqlQuery("C", ASortField, AFrom), ref dbConn);
+          vReader = TGeneral.getReader(getSqlQuery("C", ASortField, AFrom), ref dbConn);
           try
           {
             grJob.VirtualItemCount = 0;
             // The count query is two SELECT COUNT(*) statements joined by UNION ALL, so it returns
             // two rows. Both must be added together, for example 12 jobs from the first branch
             // plus 5 from the second gives a VirtualItemCount of 17.
-            while (choReader.Read())
-              grJob.VirtualItemCount += choReader.GetInt32(0); 
+            while (vReader.Read())
+              grJob.VirtualItemCount += vReader.GetInt32(0); 
             if (AFrom=="S") 
               grJob.CurrentPageIndex = 0;
             else
@@ -568,7 +566,7 @@ namespace BugBye
                 grJob.CurrentPageIndex = stJobSearchField.PageNumber;
             }
           } finally {
-            choReader.Close();
+            vReader.Close();
           }
         }
 
