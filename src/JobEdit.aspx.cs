@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Data;
-using System.Configuration;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -150,8 +149,6 @@ namespace BugBye
   /// </summary>
   private void InitializeComponent()
   {    
-        AppSettingsReader settingsReader = new AppSettingsReader();
-      
         this.dbConn = new System.Data.OleDb.OleDbConnection();
         this.cmDataSelect = new System.Data.OleDb.OleDbCommand();
         this.cmDataInsert = new System.Data.OleDb.OleDbCommand();
@@ -212,13 +209,13 @@ namespace BugBye
 
         private void btSave_Click(object sender, EventArgs e)
         {
-            String ClaDate, LoginAssign, SelDate, CloseNote, UserAssign, OwnerNote;
+            String CloseDate, LoginAssign, AssignmentDate, CloseNote, UserAssign, OwnerNote;
             TGeneral.TJobNotify stJobNotify;
 
-            ClaDate = "";
+            CloseDate = "";
             UserAssign = "";
             LoginAssign = "";
-            SelDate = "";
+            AssignmentDate = "";
             CloseNote = "";
             OwnerNote = "";
 
@@ -246,8 +243,8 @@ namespace BugBye
                                 LoginAssign = "'" + stUser.UserID.Replace("'", "''") + "'";
                             
                             UserAssign = "''";
-                            SelDate = "''";
-                            ClaDate = "''";
+                            AssignmentDate = "''";
+                            CloseDate = "''";
                             CloseNote = "''";
                             OwnerNote = "'" + edOwnerNote.Text.Replace("'", "''") + "'";
                             
@@ -258,13 +255,13 @@ namespace BugBye
 
                             if (cbUserID.SelectedItem.Text == ViewState["OLDASSIGNEDUSERID"].ToString())
                             {
-                                SelDate = " assignmentdate "; // ereditiert
+                                AssignmentDate = " assignmentdate "; // ereditiert
                                 LoginAssign = " owneruserid "; // ereditiert
                                 OwnerNote = " ownernote "; // ereditiert
                             }
                             else
                             {
-                                SelDate = "'" + DateTime.Now.ToString("yyyyMMddHHmmss")  + "'";
+                                AssignmentDate = "'" + DateTime.Now.ToString("yyyyMMddHHmmss")  + "'";
                                 LoginAssign = "'" + stUser.UserID.Replace("'", "''") + "'";
                                 OwnerNote = "'" + edOwnerNote.Text.Replace("'", "''") + "'";
                                 
@@ -274,7 +271,7 @@ namespace BugBye
                                 stJobNotify.Area = cbArea.SelectedItem.Text;
                                 stJobNotify.Description = edDescription.Text;
                                 stJobNotify.ExpiryDate = edExpiryDate.Text;
-                                stJobNotify.Priority = (cbPriority.SelectedItem.Text);
+                                stJobNotify.Priority = cbPriority.SelectedItem.Text;
                                 stJobNotify.Type = cbJobType.SelectedItem.Text;
                                 TGeneral.insertJobNotify("JA", cbUserID.SelectedItem.Text, stJobNotify, ref daData);
                                 
@@ -287,23 +284,23 @@ namespace BugBye
                                     stJobNotify.Area = cbArea.SelectedItem.Text;
                                     stJobNotify.Description = edDescription.Text;
                                     stJobNotify.ExpiryDate = edExpiryDate.Text;
-                                    stJobNotify.Priority = (cbPriority.SelectedItem.Text);
+                                    stJobNotify.Priority = cbPriority.SelectedItem.Text;
                                     stJobNotify.Type = cbJobType.SelectedItem.Text;
                                     TGeneral.insertJobNotify("JR", ViewState["OLDASSIGNEDUSERID"].ToString(), stJobNotify, ref daData);            
                                 }
                             }
 
-                            ClaDate = "''";
+                            CloseDate = "''";
                             CloseNote = "''";
                             break;
 
                         case "3":
                             UserAssign = " assigneduserid ";
-                            SelDate = " assignmentdate ";
+                            AssignmentDate = " assignmentdate ";
                             LoginAssign = "'" + stUser.UserID.Replace("'", "''") + "'";
                             OwnerNote = "'" + edOwnerNote.Text.Replace("'", "''") + "'";
                             
-                            ClaDate = "''";
+                            CloseDate = "''";
                             CloseNote = "''";
                             break;
 
@@ -311,20 +308,20 @@ namespace BugBye
 
                             if (cbUserID.SelectedItem.Text == ViewState["OLDASSIGNEDUSERID"].ToString())
                             {
-                                SelDate = " assignmentdate "; // ereditiert
+                                AssignmentDate = " assignmentdate "; // ereditiert
                                 UserAssign = " assigneduserid "; // ereditiert
                                 LoginAssign = " owneruserid "; // ereditiert
                                 OwnerNote = " ownernote "; // ereditiert
                             }
                             else
                             {
-                                SelDate = "'" + DateTime.Now.ToString("yyyyMMddHHmmss") + "'";
+                                AssignmentDate = "'" + DateTime.Now.ToString("yyyyMMddHHmmss") + "'";
                                 UserAssign = "'" + cbUserID.SelectedItem.Text.Replace("'", "''") + "'";
                                 LoginAssign = "'" + stUser.UserID.Replace("'", "''") + "'";
                                 OwnerNote = "'" + edOwnerNote.Text.Replace("'", "''") + "'";
                             }
 
-                            ClaDate = "'" + DateTime.Now.ToString("yyyyMMddHHmmss") + "'";
+                            CloseDate = "'" + DateTime.Now.ToString("yyyyMMddHHmmss") + "'";
                             CloseNote = "'" + edCloseNote.Text.Replace("'", "''") + "'";
                             
                             stJobNotify.JobID = ViewState["JOBID"].ToString();
@@ -333,7 +330,7 @@ namespace BugBye
                             stJobNotify.Area = cbArea.SelectedItem.Text;
                             stJobNotify.Description = edDescription.Text;
                             stJobNotify.ExpiryDate = edExpiryDate.Text;
-                            stJobNotify.Priority = (cbPriority.SelectedItem.Text);
+                            stJobNotify.Priority = cbPriority.SelectedItem.Text;
                             stJobNotify.Type = cbJobType.SelectedItem.Text;
                             TGeneral.insertJobNotify("JC", ViewState["OLDOWNERUSERID"].ToString(), stJobNotify, ref daData);
                             break;
@@ -363,7 +360,7 @@ namespace BugBye
                     if (edExpiryDate.Text != "")
                         daData.UpdateCommand.CommandText = daData.UpdateCommand.CommandText + "expirydate = '" + (edExpiryDate.Text.Substring(6, 4) + edExpiryDate.Text.Substring(3, 2) + edExpiryDate.Text.Substring(0, 2)).Replace("'", "''") + "', ";
                 
-                    daData.UpdateCommand.CommandText = daData.UpdateCommand.CommandText + "owneruserid = " + LoginAssign + ", ownernote = " + OwnerNote + ", assigneduserid = " + UserAssign + ", closenote = " + CloseNote + ", closedate = " + ClaDate + ", assignmentdate = " + SelDate + " WHERE jobid = " + ViewState["JOBID"].ToString();
+                    daData.UpdateCommand.CommandText = daData.UpdateCommand.CommandText + "owneruserid = " + LoginAssign + ", ownernote = " + OwnerNote + ", assigneduserid = " + UserAssign + ", closenote = " + CloseNote + ", closedate = " + CloseDate + ", assignmentdate = " + AssignmentDate + " WHERE jobid = " + ViewState["JOBID"].ToString();
                     daData.UpdateCommand.ExecuteNonQuery();
 
                     oleTrans.Commit();
