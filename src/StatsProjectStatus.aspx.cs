@@ -292,7 +292,7 @@ public class StatsProjectStatus : System.Web.UI.Page
 		DataTable tbNewResultSet = new DataTable();
 		DataRow rwData = null;
 		int idX;
-		int idUser = 0;
+		int idRow = 0;
 		try
 		{
 			tbNewResultSet.Columns.Add("PROJECTNAME");
@@ -305,9 +305,9 @@ public class StatsProjectStatus : System.Web.UI.Page
 			tbOldResultSet = this.dsData.Tables["RESULT"];
 			for(idX = 0; idX < tbOldResultSet.Rows.Count; idX++)
 			{
-				// userInserted points idUser at the existing row for this project name; otherwise
-				// a new zeroed row is appended and idUser moves to it.
-				if(!this.userInserted(tbOldResultSet.Rows[idX]["PROJECTNAME"].ToString(), ref idUser, ref tbNewResultSet))
+				// projectInserted points idRow at the existing row for this project name; otherwise
+				// a new zeroed row is appended and idRow moves to it.
+				if(!this.projectInserted(tbOldResultSet.Rows[idX]["PROJECTNAME"].ToString(), ref idRow, ref tbNewResultSet))
 				{
 					rwData = tbNewResultSet.NewRow();
 					rwData["PROJECTNAME"] = tbOldResultSet.Rows[idX]["PROJECTNAME"];
@@ -317,20 +317,20 @@ public class StatsProjectStatus : System.Web.UI.Page
 					rwData["CLOSED"] = 0;
 					rwData["TOTAL"] = 0;
 					tbNewResultSet.Rows.Add(rwData);
-					idUser = tbNewResultSet.Rows.Count-1;
+					idRow = tbNewResultSet.Rows.Count-1;
 				}
 				// Type '5' writes TOTAL, which counts every status, so TOTAL can exceed the sum of
 				// the four columns shown beside it.
 				if(tbOldResultSet.Rows[idX]["TYPE"].ToString() == "1")	
-					tbNewResultSet.Rows[idUser]["OPENED"] = tbOldResultSet.Rows[idX]["TOTAL"];
+					tbNewResultSet.Rows[idRow]["OPENED"] = tbOldResultSet.Rows[idX]["TOTAL"];
 				if(tbOldResultSet.Rows[idX]["TYPE"].ToString() == "2")	
-					tbNewResultSet.Rows[idUser]["ASSIGNED"] = tbOldResultSet.Rows[idX]["TOTAL"];
+					tbNewResultSet.Rows[idRow]["ASSIGNED"] = tbOldResultSet.Rows[idX]["TOTAL"];
 				if(tbOldResultSet.Rows[idX]["TYPE"].ToString() == "3")			
-					tbNewResultSet.Rows[idUser]["SUSPENDED"] = tbOldResultSet.Rows[idX]["TOTAL"];
+					tbNewResultSet.Rows[idRow]["SUSPENDED"] = tbOldResultSet.Rows[idX]["TOTAL"];
 				if(tbOldResultSet.Rows[idX]["TYPE"].ToString() == "4")			
-					tbNewResultSet.Rows[idUser]["CLOSED"] = tbOldResultSet.Rows[idX]["TOTAL"];
+					tbNewResultSet.Rows[idRow]["CLOSED"] = tbOldResultSet.Rows[idX]["TOTAL"];
 				if(tbOldResultSet.Rows[idX]["TYPE"].ToString() == "5")			
-					tbNewResultSet.Rows[idUser]["TOTAL"] = tbOldResultSet.Rows[idX]["TOTAL"];
+					tbNewResultSet.Rows[idRow]["TOTAL"] = tbOldResultSet.Rows[idX]["TOTAL"];
 			}
 			tbNewResultSet.DefaultView.Sort = "PROJECTNAME";
 			this.dsData.Tables.Add(tbNewResultSet);
@@ -349,7 +349,7 @@ public class StatsProjectStatus : System.Web.UI.Page
 	/// Linear search by project name; two projects with the same name share one row, and the later
 	/// counts overwrite the earlier ones.
 	/// </summary>
-	private bool userInserted(string AProjectName, ref int ARowID, ref DataTable tbNewResultSet)
+	private bool projectInserted(string AProjectName, ref int ARowID, ref DataTable tbNewResultSet)
 	{
 		for(int idI = 0; idI < tbNewResultSet.Rows.Count; idI++)
 			if(tbNewResultSet.Rows[idI]["PROJECTNAME"].ToString() == AProjectName) 

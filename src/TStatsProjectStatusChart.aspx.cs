@@ -53,12 +53,12 @@ namespace BugBye
 		int idStartY = 0;
 		int idSpacing = 0;
 		int idImgW, idImgH, idLabels, idLabelProject;
-		double dbJpgY, dbAngle;
+		double dbTotal, dbAngle;
 		Rectangle rect;
 		Bitmap jpg = null;
 		Graphics image = null;
 		SolidBrush brArial = new SolidBrush(Color.Black);   
-		SolidBrush brShapevar;
+		SolidBrush brStatus;
 		ArrayList arBrushes = new ArrayList();		
 		StringFormat strPosition = new StringFormat();
 		Font fnArial = new Font("Verdana", 10);
@@ -96,7 +96,7 @@ namespace BugBye
 				rect = new Rectangle(idStartX + 50, idStartY + idLabelProject, 300, 300);			
 				// The pie divides the four status counts by their sum; a project whose four counts
 				// are all zero yields NaN sweep angles.
-				dbJpgY = int.Parse(tbData.Rows[idX]["OPENED"].ToString()) + 
+				dbTotal = int.Parse(tbData.Rows[idX]["OPENED"].ToString()) + 
 						 int.Parse(tbData.Rows[idX]["ASSIGNED"].ToString()) + 
 						 int.Parse(tbData.Rows[idX]["SUSPENDED"].ToString()) + 
 						 int.Parse(tbData.Rows[idX]["CLOSED"].ToString());
@@ -104,17 +104,17 @@ namespace BugBye
 				// One slice per status, columns 1 to 4, in the colours the legend lists.
 				for(idY = 1; idY <= 4; idY++)
 				{
-					brShapevar = (SolidBrush)arBrushes[idY-1];					
-					image.FillPie(brShapevar, 
+					brStatus = (SolidBrush)arBrushes[idY-1];					
+					image.FillPie(brStatus, 
 								  rect, 
 								  (float)dbAngle,
-								  Convert.ToSingle((double.Parse(tbData.Rows[idX][idY].ToString())/dbJpgY) * 360));
-					dbAngle = dbAngle + Convert.ToSingle(tbData.Rows[idX][idY])/dbJpgY*360;
+								  Convert.ToSingle((double.Parse(tbData.Rows[idX][idY].ToString())/dbTotal) * 360));
+					dbAngle = dbAngle + Convert.ToSingle(tbData.Rows[idX][idY])/dbTotal*360;
 				}
 				for(idY = 1; idY <= arBrushes.Count; idY++)
 				{
-					brShapevar = (SolidBrush)arBrushes[idY-1];					
-					image.FillRectangle(brShapevar, 
+					brStatus = (SolidBrush)arBrushes[idY-1];					
+					image.FillRectangle(brStatus, 
 										idStartX + 150, 
 										idStartY + idLabelProject + 300 + fnArial.Height * idY + 5, 
 										10, 
