@@ -20,7 +20,7 @@ namespace BugBye
 		private Root.Reports.BrushProp FBrushTitle;
 		private Root.Reports.BrushProp FBrushBody;
 		private string FReportTitle;
-		private ArrayList ARows;
+		private ArrayList FRows;
 
 		public PDFDetail(string AReportTitle)
 		{
@@ -32,7 +32,7 @@ namespace BugBye
 			FPen = new Root.Reports.PenPropMM(FPDF, 0.3, Color.Black);
 			FBrushTitle = new Root.Reports.BrushProp(FPDF, Color.Silver); 
 			FBrushBody = new Root.Reports.BrushProp(FPDF, Color.Transparent); 
-			ARows = new ArrayList();
+			FRows = new ArrayList();
 			FReportTitle = AReportTitle;
 		}
 
@@ -41,7 +41,7 @@ namespace BugBye
 			TRowDef rRow;
 			rRow.Bold = ABold;
 			rRow.RowText = AText;
-			ARows.Add(rRow);
+			FRows.Add(rRow);
 		}
 
 		public void CreatePDF()
@@ -53,9 +53,9 @@ namespace BugBye
 			flm.eNewContainer += new Root.Reports.FlowLayoutManager.NewContainerEventHandler(flm_NewContainer);
 			flm.NewContainer();
 
-			for (i = 0; i < ARows.Count; i++)
+			for (i = 0; i < FRows.Count; i++)
 			{
-				rRow = (TRowDef) ARows[i];
+				rRow = (TRowDef) FRows[i];
 
 				FFontPropBody.bBold = rRow.Bold;
 				flm.Add(new Root.Reports.RepString(FFontPropBody, rRow.RowText));

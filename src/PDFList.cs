@@ -20,7 +20,7 @@ namespace BugBye
 		private Root.Reports.PenPropMM FPen;
 		private Root.Reports.BrushProp FBrushTitle;
 		private Root.Reports.BrushProp FBrushBody;
-		private ArrayList ACols;
+		private ArrayList FCols;
 		private string FReportTitle;
 
 		public PDFList(string AReportTitle)
@@ -33,7 +33,7 @@ namespace BugBye
 			FPen = new Root.Reports.PenPropMM(FPDF, 0.3, Color.Black);
 			FBrushTitle = new Root.Reports.BrushProp(FPDF, Color.Silver); 
 			FBrushBody = new Root.Reports.BrushProp(FPDF, Color.White); 
-			ACols = new ArrayList();
+			FCols = new ArrayList();
 			FReportTitle = AReportTitle;
 		}
 
@@ -45,7 +45,7 @@ namespace BugBye
 			rCol.ColWidth = AColWidth;
 			rCol.ColAlignment = AColAlignment;
 			rCol.IsDate = AIsDate;
-			ACols.Add(rCol);
+			FCols.Add(rCol);
 		}
 
 		public void CreateGrid(DataTable ATable)
@@ -66,9 +66,9 @@ namespace BugBye
 				tlmTLM.cellDef.pp_LineBottom = new Root.Reports.PenProp(FPDF, 0.05, Color.LightGray);
 				tlmTLM.eNewContainer += new Root.Reports.TlmBase.NewContainerEventHandler(Tlm_NewContainer);
 				//putting columns into table layout and configuring them
-				for (i = 0; i < ACols.Count; i++)
+				for (i = 0; i < FCols.Count; i++)
 				{
-					rCol = (TColDef) ACols[i];
+					rCol = (TColDef) FCols[i];
 					col = new Root.Reports.TableLayoutManager.ColumnMM(tlmTLM, rCol.ColHeader, rCol.ColWidth);
 					col.cellDef.rAlignH = rCol.ColAlignment;
 					col.cellDef.textMode = Root.Reports.TlmBase.TextMode.MultiLine;
@@ -79,9 +79,9 @@ namespace BugBye
 				for(i = 0; i < ATable.Rows.Count; i++)					//rows
 				{
 					tlmTLM.NewRow();
-					for (ii = 0; ii < ACols.Count; ii++)				//fields
+					for (ii = 0; ii < FCols.Count; ii++)				//fields
 					{
-						rCol = (TColDef) ACols[ii];
+						rCol = (TColDef) FCols[ii];
 
 						//printing dates in a nice format
 						if (rCol.IsDate && ATable.Rows[i][rCol.ColField].ToString().Length >= 8)
