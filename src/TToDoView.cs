@@ -129,7 +129,7 @@ namespace BugBye
 				if (odrReader["CLOSEDATE"] != DBNull.Value && odrReader["CLOSEDATE"].ToString() != "")
 					lbClosedOn.Text = TGeneral.formatDate(odrReader["CLOSEDATE"].ToString(), true);
 				else
-					lbClosedOn.Text = ' '.ToString();
+					lbClosedOn.Text = " ";
 				setButton(odrReader["TODOSTATUSID"].ToString());
 			}
 			finally

@@ -187,7 +187,7 @@ namespace BugBye
 			{
 				DataRowView dr = (DataRowView)e.Item.DataItem;
 				if (dr["TODOSTATUSID"].ToString() == "2")
-					((TableRow)e.Item).Cells[0].Controls[3].Visible = false;
+					e.Item.Cells[0].Controls[3].Visible = false;
 			}
 		}
 
@@ -218,7 +218,7 @@ namespace BugBye
 		{
 			if (e.Item.ItemType == ListItemType.Pager)
 			{
-				TableCell pagerCell = (TableCell) ((DataGridItem) e.Item).Controls[0];
+				TableCell pagerCell = (TableCell) e.Item.Controls[0];
 				pagerCell.Controls.AddAt(0, new LiteralControl(" Page Numbers: "));
 				for (int i = 0; i < pagerCell.Controls.Count; i++)
 				{
