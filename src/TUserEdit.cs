@@ -145,10 +145,10 @@ namespace BugBye
 						sqAdministrator = "N";
 					if (ViewState["DBFUNCTION"].ToString() == "E")
 					{
-						TCipher tcString = new TCipher("CIPHER_KEY_PLACEHOLDER");
+						TCipher tcCipher = new TCipher("CIPHER_KEY_PLACEHOLDER");
 						// The password boxes come empty: the password changes only when a new one is typed.
 						sqSql = "UPDATE bb_user " +
-								"SET " + (edPassword.Text == "" ? "" : "pwd = '" + tcString.EncryptData(edPassword.Text).Replace("'", "''") + "', ") +
+								"SET " + (edPassword.Text == "" ? "" : "pwd = '" + tcCipher.EncryptData(edPassword.Text).Replace("'", "''") + "', ") +
 								"	name = '" + edName.Text.Replace("'", "''") + "', " +
 								"	email = '" + edEmail.Text.Replace("'", "''") + "', " +
 								"	administrator = '" + sqAdministrator + "' ";
@@ -195,7 +195,7 @@ namespace BugBye
 							return;
 						}
 						// Insert
-						TCipher tcString = new TCipher("CIPHER_KEY_PLACEHOLDER");
+						TCipher tcCipher = new TCipher("CIPHER_KEY_PLACEHOLDER");
 						sqSql = "INSERT INTO bb_user " +
 								"(userid, " +
 								" pwd, " +
@@ -209,7 +209,7 @@ namespace BugBye
 								" notifyassjob, " +
 								" notifyremjob) " +
 								"VALUES ('" + edUserID.Text.ToUpper().Replace("'", "''") + "', " +
-								"        '" + tcString.EncryptData(edPassword.Text).Replace("'", "''") + "', " +
+								"        '" + tcCipher.EncryptData(edPassword.Text).Replace("'", "''") + "', " +
 								"        '" + edName.Text.Replace("'", "''") + "', " +
 								"        '" + edEmail.Text.Replace("'", "''") + "', " +
 								"        '" + sqAdministrator + "'";

@@ -99,7 +99,6 @@ namespace BugBye {
 			stUserSearchField.UserID = edUserID.Text;
 			stUserSearchField.Name = edName.Text;
 			stUserSearchField.Level = cbLevel.SelectedItem.Value;
-			stUserSearchField.Name = edName.Text;
 			stUserSearchField.Search = true;
 			// Launch the query and bind the datagrid to the result
 			bindGrid("S", "");
@@ -278,8 +277,7 @@ namespace BugBye {
 				{
 					if (ASortExpression == "") 
 					{
-						String str1 = ViewState["SORTFIELD"].ToString();
-						SQL = SQL + "ORDER BY " + str1.Replace("#", ViewState["SORTORDER"].ToString());
+						SQL = SQL + "ORDER BY " + ViewState["SORTFIELD"].ToString().Replace("#", ViewState["SORTORDER"].ToString());
 					} 
 					else 
 					{

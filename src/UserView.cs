@@ -31,8 +31,8 @@ namespace BugBye {
 				TGeneral.dbOpenConnection(ref dbConn);
 				try {
 					String SQL, UserID;
-					TUsersList sender1 = (TUsersList)Context.Handler;
-					UserID = sender1.UserID;
+					TUsersList usersPage = (TUsersList)Context.Handler;
+					UserID = usersPage.UserID;
 					SQL = "SELECT * FROM bb_user WHERE userid = '" + UserID.Replace("'", "''") + "'"; 
 					OleDbDataReader dtr = TGeneral.getReader(SQL, ref dbConn);
 					try {
