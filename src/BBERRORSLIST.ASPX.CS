@@ -137,7 +137,7 @@ namespace BugBye
 
 		private void grError_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e)
 		{
-			bindGrid("O", e.SortExpression.ToString());		
+			bindGrid("O", e.SortExpression);		
 		}
 		
 		private void grError_ItemCommand(object source, System.Web.UI.WebControls.DataGridCommandEventArgs e)

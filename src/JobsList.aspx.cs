@@ -335,7 +335,7 @@ namespace BugBye
     private void grJob_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e)
     {
       // "O" lets getSqlQuery decide whether the click flips the direction or starts a new column.
-      bindGrid("O", e.SortExpression.ToString());
+      bindGrid("O", e.SortExpression);
     }
 
     private void grJob_ItemCreated(object sender, System.Web.UI.WebControls.DataGridItemEventArgs e) 

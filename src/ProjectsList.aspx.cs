@@ -205,7 +205,7 @@ namespace BugBye
 
 		private void grProject_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e)
 		{
-			bindGrid("O",e.SortExpression.ToString());
+			bindGrid("O",e.SortExpression);
 		}
 
 		private void grProject_ItemCreated(object sender, System.Web.UI.WebControls.DataGridItemEventArgs e)
@@ -216,7 +216,7 @@ namespace BugBye
 			{
 				for (int i=0; i < grProject.Columns.Count; i++)
 				{
-					if (this.ViewState["SORTFIELD"].ToString() == (grProject.Columns[i].SortExpression.ToString()))
+					if (this.ViewState["SORTFIELD"].ToString() == grProject.Columns[i].SortExpression)
 					{
 						if (this.ViewState["SORTORDER"].ToString() == "DESC")
 							sortImage.ImageUrl = "images/SortDesc.Gif";
@@ -252,7 +252,7 @@ namespace BugBye
 		
 		private void grProject_ItemCommand(object source, System.Web.UI.WebControls.DataGridCommandEventArgs e)
 		{
-			if (e.CommandName.ToString() == "lkView" || e.CommandName == "lkEdit")
+			if (e.CommandName == "lkView" || e.CommandName == "lkEdit")
 			{
 				this.FProjectID = e.Item.Cells[1].Text;
 				

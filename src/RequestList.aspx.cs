@@ -310,7 +310,7 @@ namespace BugBye
 		/// Execute when the user clicked a grid field for sorting its data.
 		/// </summary>
 		private void grRequest_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e) {
-			bindGrid("O", e.SortExpression.ToString());
+			bindGrid("O", e.SortExpression);
 		}
 
 		/// <summary>

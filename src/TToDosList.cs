@@ -199,7 +199,7 @@ namespace BugBye
 
 		private void grToDo_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e)
 		{
-			bindGrid("O", e.SortExpression.ToString());
+			bindGrid("O", e.SortExpression);
 		}
 
 		private void grToDo_ItemCommand(object source, System.Web.UI.WebControls.DataGridCommandEventArgs e)

@@ -122,7 +122,7 @@ namespace BugBye {
 		private void grUser_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e)
 		{
 			// Order the bind with the selected sorting
-			bindGrid("O", e.SortExpression.ToString());
+			bindGrid("O", e.SortExpression);
 		}
 
 		private void grUser_ItemCreated(object sender, System.Web.UI.WebControls.DataGridItemEventArgs e)
