@@ -32,7 +32,7 @@ namespace BugBye
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			stUser = (TGeneral.TUser)(Session["USER"]);
+			stUser = (TGeneral.TUser)Session["USER"];
 			if(!Page.IsPostBack)
 			{
 				TGeneral.dbOpenConnection(ref dbConn);

@@ -397,9 +397,6 @@ namespace BugBye
 
       if (((e.Item.ItemType == ListItemType.Item) || (e.Item.ItemType == ListItemType.AlternatingItem)))
       {
-       
-        vRowData = (DataRowView)e.Item.DataItem;
-
         //Evidenziazione per la tipologia di lavoro
         for (vCounter =0; vCounter<e.Item.Cells.Count; vCounter++)
         {

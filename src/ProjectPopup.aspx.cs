@@ -69,7 +69,7 @@ namespace BugBye
 					checkSecurity(AReader);
 
 					// register input
-					lbCreationDate.Text = TGeneral.formatDate((AReader["CREATIONDATE"].ToString()).Substring(0, 8), false);
+					lbCreationDate.Text = TGeneral.formatDate(AReader["CREATIONDATE"].ToString().Substring(0, 8), false);
 					lbName.Text = AReader["NAME"].ToString();
 					lbDescription.Text = AReader["DESCRIPTION"].ToString();
 				}

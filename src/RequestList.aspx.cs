@@ -43,8 +43,8 @@ namespace BugBye
 		/// </summary>
 		private void Page_Load(object sender, System.EventArgs e) {
 			// Get global variables
-			stUser = ((TGeneral.TUser)(Session["USER"]));
-			stRequestSearchField = ((TGeneral.TRequestSearchField)(Session["REQUESTSEARCHFIELD"]));
+			stUser = (TGeneral.TUser)Session["USER"];
+			stRequestSearchField = (TGeneral.TRequestSearchField)Session["REQUESTSEARCHFIELD"];
 			if (!(this.Page.IsPostBack)) {
 
 				// Open the database connection

@@ -32,7 +32,7 @@ namespace BugBye
 
 		private void Page_Load(object sender, System.EventArgs e) {
 			// Get global variables
-			stUser = ((TGeneral.TUser)(Session["User"]));
+			stUser = (TGeneral.TUser)Session["User"];
 
 			if (!(this.Page.IsPostBack)) {
 				// Set security input

@@ -165,15 +165,15 @@ public class TStatsQuick : System.Web.UI.Page
 				// The user id is quoted by doubling single quotes; joining up.userid to the same
 				// job column keeps only projects where the user holds the given right.
 				sbQuery += "AND up.userid = b.insertuserid " +
-						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "O":
 				sbQuery += "AND up.userid = b.owneruserid " +
-						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "A":
 				sbQuery += "AND up.userid = b.assigneduserid " +
-						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 		}
 		sbQuery += "GROUP BY p.projectid, name";
@@ -200,15 +200,15 @@ public class TStatsQuick : System.Web.UI.Page
 		{
 			case "I":
 				sbQuery += "AND up.userid = b.insertuserid " +
-						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "O":
 				sbQuery += "AND up.userid = b.owneruserid " +
-						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "A":
 				sbQuery += "AND up.userid = b.assigneduserid " +
-						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 		}
 		sbQuery += "GROUP BY s.statusid, s.description";
@@ -235,15 +235,15 @@ public class TStatsQuick : System.Web.UI.Page
 		{
 			case "I":
 				sbQuery += "AND up.userid = b.insertuserid " +
-						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "O":
 				sbQuery += "AND up.userid = b.owneruserid " +
-						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "A":
 				sbQuery += "AND up.userid = b.assigneduserid " +
-						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 		}
 		sbQuery += "GROUP BY r.priorityid, r.description";
@@ -270,15 +270,15 @@ public class TStatsQuick : System.Web.UI.Page
 		{
 			case "I":
 				sbQuery += "AND up.userid = b.insertuserid " +
-						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.insertuserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "O":
 				sbQuery += "AND up.userid = b.owneruserid " +
-						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.owneruserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 			case "A":
 				sbQuery += "AND up.userid = b.assigneduserid " +
-						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "'" + " ";
+						   "AND b.assigneduserid = '" + this.stUser.UserID.Replace("'", "''") + "' ";
 				break;
 		}
 		sbQuery += "GROUP BY t.jobtypeid, t.description";
