@@ -16,6 +16,6 @@
 <tr><td>Owner note</td><td><asp:TextBox id="edOwnerNote" runat="server" TextMode="MultiLine" Rows="3" Columns="60" /></td></tr>
 <tr><td>Close note</td><td><asp:TextBox id="edCloseNote" runat="server" TextMode="MultiLine" Rows="3" Columns="60" /></td></tr>
 </table>
-<asp:Button id="btSave" runat="server" Text="Save" /> <input type="button" id="btDelete" runat="server" value="Delete" /> <asp:Button id="btBack" runat="server" Text="Back" CausesValidation="false" />
+<asp:Button id="btSave" runat="server" Text="Save" /> <input type="button" id="btDelete" runat="server" value="Delete" causesvalidation="false" /> <asp:Button id="btBack" runat="server" Text="Back" CausesValidation="false" />
 </form>
 </body></html>

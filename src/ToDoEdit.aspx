@@ -10,6 +10,6 @@
 <tr><td>Description</td><td><asp:TextBox id="edDescription" runat="server" TextMode="MultiLine" Rows="5" Columns="60" /></td></tr>
 <tr><td>Status</td><td><asp:DropDownList id="cbStatus" runat="server" DataSource='<%# dsData %>' DataMember="STATUSLIST" DataTextField="description" DataValueField="todostatusid" /></td></tr>
 </table>
-<asp:Button id="btSave" runat="server" Text="Save" /> <input type="button" id="btDelete" runat="server" value="Delete" /> <asp:Button id="btBack" runat="server" Text="Back" />
+<asp:Button id="btSave" runat="server" Text="Save" /> <input type="button" id="btDelete" runat="server" value="Delete" causesvalidation="false" /> <asp:Button id="btBack" runat="server" Text="Back" />
 </form>
 </body></html>

@@ -163,7 +163,9 @@ public class JobsTests
 
 		Db.Run("INSERT INTO bb_jobcomment VALUES (?, 1, ?, '20260101000000', 'Gone with the job')", vJob, vManager);
 		Browser vBrowser = Browser.LogIn(vManager, "pw");
-		vBrowser.Post(OpenJob(vBrowser, vJob, "Edit"), new(), "btDelete|");
+		vEdit = OpenJob(vBrowser, vJob, "Edit");
+		Assert.Contains("__doPostBack('btDelete','')", vEdit.Html);
+		vBrowser.Post(vEdit, new(), "btDelete|");
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_job WHERE jobid = ?", vJob)));
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_jobhistory WHERE jobid = ?", vJob)));
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_jobcomment WHERE jobid = ?", vJob)));

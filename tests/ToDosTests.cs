@@ -39,6 +39,7 @@ public class ToDosTests
 		vList = List(vBrowser, "Called back");
 		vView = vBrowser.Post(vList, new(), Browser.Link(vList, vToDo.ToString(), "View"));
 		vEdit = vBrowser.Post(vView, new(), "btEdit");
+		Assert.Contains("__doPostBack('btDelete','')", vEdit.Html);
 		vBrowser.Post(vEdit, new(), "btDelete|");
 		Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM bb_todo WHERE todoid = ?", vToDo)));
 	}
